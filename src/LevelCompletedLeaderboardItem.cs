@@ -104,7 +104,7 @@ public class LevelCompletedLeaderboardItem : MonoBehaviour
         {
             // Height grows from 0 for first place up to 330: with first 1000, last 0 and score
             // 250, y = 330 / 1000 * 750 = 247.5.
-            barAnchoredPos.y = lastItemAnchoredPos.y ///Between 0f and lastY
+            barAnchoredPos.y = lastItemAnchoredPos.y / //Between 0f and lastY
                 (GameManager.Instance.listedScores[0] - GameManager.Instance.listedScores[GameManager.Instance.listedScores.Count - 1]) *//Divided by score difference between first place and last place.
                 (GameManager.Instance.listedScores[0] - snakeScore);//(firstScore - snakeScore)
             playerIndicatorRectTransform.anchoredPosition = new Vector2(0f, barAnchoredPos.y);

@@ -64,6 +64,7 @@ public static class Scene
 
         gameManager.player = BuildSnake("Player", world.transform, false, SnakeKind.Player);
         gameManager.player.pController.joystick = joystick;
+        gameManager.player.pController.turnSpeed = 720;
 
         Panel[] panels = BuildPanels(canvas.transform, uiManager);
         uiManager.panels = panels;
@@ -208,7 +209,7 @@ public static class Scene
             config.badgeQuestList.Add(new GameManager.BadgeQuest { badgeName = "Badge " + (i + 1), badgeSprite = new Sprite { name = "Badge " + (i + 1) } });
         }
         config.tutorialLevel = LevelValues("Tutorial", 0);
-        config.tutorialLevel.maxLevel = 20;
+        config.tutorialLevel.maxLevel = 25;
         config.tutorialLevel.lastScale = 1.5f;
         return config;
     }
@@ -231,8 +232,8 @@ public static class Scene
             targetParticleFactor = 1,
             limitScoreForLoserAI = 60 * (index + 1) * (1 + 0.5f * index),
             roundTime = 70 + 2 * index,
-            startLevel = 10,
-            maxLevel = 40,
+            startLevel = 15,
+            maxLevel = 45,
         };
     }
 
@@ -550,7 +551,9 @@ public static class Scene
         game.tipBannerObject = UI("tipBannerObject", t);
         game.tipText = Text("tipText", game.tipBannerObject.transform, "");
         game.backgroundFilter = UI("backgroundFilter", t, false);
-        game.leaderboard = UI("leaderboard", t).transform;
+        // The leaderboard sits beside the panel, active from the start: its items are spawned into it before the
+        // Game panel is shown, and they need their Awake.
+        game.leaderboard = UI("leaderboard", canvas).transform;
         game.leaderboardPositionArray = Slots("leaderboardPosition", game.leaderboard);
         game.leaderboardPositionRectTransformArray = Array.ConvertAll(game.leaderboardPositionArray, s => (RectTransform)s);
         game.skullIconRectTransform = Rect("skullIconRectTransform", game.leaderboard);

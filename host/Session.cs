@@ -122,7 +122,7 @@ public class Session
             }
             foreach (TMP_Text text in panel.GetComponentsInChildren<TMP_Text>())
             {
-                if (text.text.Length > 0 && text.GetComponentInParent<InGameLeaderboardItem>() == null
+                if (text.text.Length > 0 && Shown(text) && text.GetComponentInParent<InGameLeaderboardItem>() == null
                     && text.GetComponentInParent<LevelCompletedLeaderboardItem>() == null && text.transform.parent != ui.gamePanel.gainScoreParent)
                 {
                     screen.Append("  ").Append(text.name).Append(": ").AppendLine(text.text);
@@ -134,6 +134,10 @@ public class Session
                 {
                     buttons.Add(button.name);
                 }
+            }
+            foreach (InputField field in panel.GetComponentsInChildren<InputField>())
+            {
+                screen.Append("  ").Append(field.name).Append(": [").Append(field.text).AppendLine("]");
             }
             foreach (Toggle toggle in panel.GetComponentsInChildren<Toggle>())
             {
@@ -155,6 +159,19 @@ public class Session
             screen.Append("  [").Append(string.Join(", ", buttons)).AppendLine("]");
         }
         return screen.ToString();
+    }
+
+    // Faded out or scaled to nothing is not on the screen.
+    private static bool Shown(TMP_Text text)
+    {
+        for (Transform t = text.transform; t != null; t = t.parent)
+        {
+            if (t.localScale.x == 0 || t.localScale.y == 0)
+            {
+                return false;
+            }
+        }
+        return text.color.a > 0;
     }
 
     private static void AppendResults(StringBuilder screen, TimeOutPanel panel)

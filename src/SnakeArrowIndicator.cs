@@ -19,14 +19,11 @@ public class SnakeArrowIndicator : MonoBehaviour
     private RectTransform thisRectTransform;
     private Image arrowImage;
 
-    private void Awake()
+    // Set here rather than in Awake: it is spawned under the Game panel before that panel is shown.
+    public void SetSnake(Snake snake)
     {
         thisRectTransform = GetComponent<RectTransform>();
         arrowImage = GetComponent<Image>();
-    }
-
-    public void SetSnake(Snake snake)
-    {
         mySnake = snake;
         arrowImage.color = GameManager.Instance.snakeProperties[mySnake.snakePropertyIndex].leaderboardFrontColor;
     }

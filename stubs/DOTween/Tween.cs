@@ -307,7 +307,8 @@ namespace DG.Tweening
                     continue;
                 }
                 it.done = to >= it.end;
-                t.Render(Math.Min(to, it.end) - it.pos);
+                // At its end a tween is shown at its full length exactly (the difference of the two times may fall short).
+                t.Render(it.done ? t.FullDuration : to - it.pos);
                 DOTween.Call(t.onUpdate);
                 if (it.done)
                 {

@@ -4,8 +4,8 @@ namespace UnityEngine
 {
     public class Mesh : Object
     {
-        private Vector3[] vertexArray = new Vector3[0];
-        private int[] triangleArray = new int[0];
+        internal Vector3[] vertexArray = new Vector3[0];
+        internal int[] triangleArray = new int[0];
 
         public Bounds bounds { get; set; }
 
@@ -98,9 +98,9 @@ namespace UnityEngine
             get
             {
                 MeshFilter filter = GetComponent<MeshFilter>();
-                if (filter != null && filter.sharedMesh != null && filter.sharedMesh.vertices.Length > 0)
+                if (filter != null && filter.sharedMesh != null && filter.sharedMesh.vertexArray.Length > 0)
                 {
-                    Vector3[] points = filter.sharedMesh.vertices;
+                    Vector3[] points = filter.sharedMesh.vertexArray;
                     Matrix4x4 m = transform.localToWorldMatrix;
                     Bounds b = new Bounds(m.MultiplyPoint3x4(points[0]), Vector3.zero);
                     foreach (Vector3 p in points)

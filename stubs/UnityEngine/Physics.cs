@@ -144,7 +144,7 @@ namespace UnityEngine
             {
                 return new Vector3[0];
             }
-            Vector3[] points = sharedMesh.vertices;
+            Vector3[] points = (Vector3[])sharedMesh.vertexArray.Clone();
             Matrix4x4 m = transform.localToWorldMatrix;
             for (int i = 0; i < points.Length; i++)
             {
@@ -161,7 +161,7 @@ namespace UnityEngine
                 return false;
             }
             Vector3[] p = WorldVertices();
-            int[] t = sharedMesh.triangles;
+            int[] t = sharedMesh.triangleArray;
             for (int i = 0; i + 2 < t.Length; i += 3)
             {
                 if (TriangleTouches(p[t[i]], p[t[i + 1]], p[t[i + 2]], box))

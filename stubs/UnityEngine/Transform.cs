@@ -12,41 +12,68 @@ namespace UnityEngine
         private Vector3 localPositionValue = Vector3.zero;
         private Quaternion localRotationValue = Quaternion.identity;
         private Vector3 localScaleValue = Vector3.one;
+        [NonSerialized] private Matrix4x4 worldMatrix, inverseMatrix;
+        [NonSerialized] private bool worldValid, inverseValid;
+
+        // The world matrices are kept until this transform or a parent changes.
+        private void Changed()
+        {
+            if (worldValid || inverseValid)
+            {
+                worldValid = inverseValid = false;
+                foreach (Transform child in children)
+                {
+                    child.Changed();
+                }
+            }
+        }
 
         public Vector3 localPosition
         {
             get { return localPositionValue; }
-            set { localPositionValue = value; }
+            set
+            {
+                localPositionValue = value;
+                Changed();
+            }
         }
 
         public Quaternion localRotation
         {
             get { return localRotationValue; }
-            set { localRotationValue = value; }
+            set
+            {
+                localRotationValue = value;
+                Changed();
+            }
         }
 
         public Vector3 localScale
         {
             get { return localScaleValue; }
-            set { localScaleValue = value; }
+            set
+            {
+                localScaleValue = value;
+                Changed();
+            }
         }
 
         public Vector3 localEulerAngles
         {
             get { return localRotationValue.eulerAngles; }
-            set { localRotationValue = Quaternion.Euler(value); }
+            set { localRotation = Quaternion.Euler(value); }
         }
 
         public Vector3 position
         {
             get { return parentTransform == null ? localPositionValue : parentTransform.TransformPoint(localPositionValue); }
-            set { localPositionValue = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
+            set { localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
         }
 
         public Quaternion rotation
         {
             get { return parentTransform == null ? localRotationValue : parentTransform.rotation * localRotationValue; }
-            set { localRotationValue = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
+            set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
         public Vector3 eulerAngles
@@ -80,14 +107,27 @@ namespace UnityEngine
         {
             get
             {
-                Matrix4x4 local = Matrix4x4.TRS(localPositionValue, localRotationValue, localScaleValue);
-                return parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
+                if (!worldValid)
+                {
+                    Matrix4x4 local = Matrix4x4.TRS(localPositionValue, localRotationValue, localScaleValue);
+                    worldMatrix = parentTransform == null ? local : parentTransform.localToWorldMatrix * local;
+                    worldValid = true;
+                }
+                return worldMatrix;
             }
         }
 
         public Matrix4x4 worldToLocalMatrix
         {
-            get { return localToWorldMatrix.inverse; }
+            get
+            {
+                if (!inverseValid)
+                {
+                    inverseMatrix = localToWorldMatrix.inverse;
+                    inverseValid = true;
+                }
+                return inverseMatrix;
+            }
         }
 
         public Vector3 TransformPoint(Vector3 point)
@@ -166,7 +206,7 @@ namespace UnityEngine
                 position = worldPosition;
                 rotation = worldRotation;
                 Vector3 parentScale = newParent == null ? Vector3.one : newParent.lossyScale;
-                localScaleValue = new Vector3(worldScale.x / parentScale.x, worldScale.y / parentScale.y, worldScale.z / parentScale.z);
+                localScale = new Vector3(worldScale.x / parentScale.x, worldScale.y / parentScale.y, worldScale.z / parentScale.z);
             }
             Engine.HierarchyChanged(gameObject, wasActive);
         }
@@ -183,6 +223,8 @@ namespace UnityEngine
             {
                 newParent.children.Add(this);
             }
+            worldValid = true;
+            Changed();
         }
 
         public void LookAt(Transform target)

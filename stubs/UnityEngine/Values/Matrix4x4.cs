@@ -100,46 +100,13 @@ namespace UnityEngine
         {
             get
             {
-                // Gauss-Jordan elimination with partial pivoting; a singular matrix gives zero, as in Unity.
-                float[,] a = new float[4, 8];
-                for (int r = 0; r < 4; r++)
+                // A singular matrix gives zero, as in Unity.
+                System.Numerics.Matrix4x4 a = new System.Numerics.Matrix4x4(m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33);
+                if (!System.Numerics.Matrix4x4.Invert(a, out System.Numerics.Matrix4x4 b))
                 {
-                    for (int c = 0; c < 4; c++)
-                    {
-                        a[r, c] = this[r, c];
-                    }
-                    a[r, r + 4] = 1f;
+                    return zero;
                 }
-                for (int c = 0; c < 4; c++)
-                {
-                    int pivot = c;
-                    for (int r = c + 1; r < 4; r++)
-                    {
-                        if (MathF.Abs(a[r, c]) > MathF.Abs(a[pivot, c])) pivot = r;
-                    }
-                    if (MathF.Abs(a[pivot, c]) < 1e-12f) return zero;
-                    for (int k = 0; k < 8; k++)
-                    {
-                        (a[c, k], a[pivot, k]) = (a[pivot, k], a[c, k]);
-                    }
-                    float d = a[c, c];
-                    for (int k = 0; k < 8; k++) a[c, k] /= d;
-                    for (int r = 0; r < 4; r++)
-                    {
-                        if (r == c) continue;
-                        float f = a[r, c];
-                        for (int k = 0; k < 8; k++) a[r, k] -= f * a[c, k];
-                    }
-                }
-                Matrix4x4 m = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                {
-                    for (int c = 0; c < 4; c++)
-                    {
-                        m[r, c] = a[r, c + 4];
-                    }
-                }
-                return m;
+                return new Matrix4x4 { m00 = b.M11, m01 = b.M12, m02 = b.M13, m03 = b.M14, m10 = b.M21, m11 = b.M22, m12 = b.M23, m13 = b.M24, m20 = b.M31, m21 = b.M32, m22 = b.M33, m23 = b.M34, m30 = b.M41, m31 = b.M42, m32 = b.M43, m33 = b.M44 };
             }
         }
     }

@@ -139,10 +139,14 @@ public class MainPanel : Panel
             bestScoreText.gameObject.SetActive(false);
         }
 
-        // Only hidden here, never shown, so its visibility otherwise stays as set in the scene.
         if(SaveManager.Instance.state.bestWinStreak <= 0)
         {
             bestWinStreakText.gameObject.SetActive(false);
+        }
+        else
+        {
+            bestWinStreakText.text = string.Format("Win Streak: {0}", SaveManager.Instance.state.bestWinStreak);
+            bestWinStreakText.gameObject.SetActive(true);
         }
 
         if (SaveManager.Instance.state.bestLevel > 0)

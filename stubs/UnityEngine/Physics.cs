@@ -227,7 +227,12 @@ namespace UnityEngine
     {
         internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
         internal static readonly List<Collider> colliders = new List<Collider>();
-        private static HashSet<(int, int)> touching = new HashSet<(int, int)>();
+        private static HashSet<(int, int)> touching = new HashSet<(int, int)>(), touchingNow = new HashSet<(int, int)>();
+        private static readonly List<Collider> live = new List<Collider>();
+        private static readonly List<(Collider, Collider)> begun = new List<(Collider, Collider)>();
+        private static Bounds[] bounds = new Bounds[0];
+        private static Vector3[] mins = new Vector3[0], maxs = new Vector3[0];
+        private static Rigidbody[] attached = new Rigidbody[0];
 
         internal static void Reset()
         {
@@ -246,27 +251,44 @@ namespace UnityEngine
                 }
             }
 
-            List<Collider> live = colliders.FindAll(c => c.Live);
-            Bounds[] bounds = new Bounds[live.Count];
-            Rigidbody[] attached = new Rigidbody[live.Count];
+            live.Clear();
+            foreach (Collider c in colliders)
+            {
+                if (c.Live)
+                {
+                    live.Add(c);
+                }
+            }
+            if (bounds.Length < live.Count)
+            {
+                bounds = new Bounds[live.Count * 2];
+                mins = new Vector3[live.Count * 2];
+                maxs = new Vector3[live.Count * 2];
+                attached = new Rigidbody[live.Count * 2];
+            }
             for (int i = 0; i < live.Count; i++)
             {
                 bounds[i] = live[i].bounds;
+                mins[i] = bounds[i].min;
+                maxs[i] = bounds[i].max;
+                // Engine objects here are alive: plain reference tests keep the pair loop cheap.
                 attached[i] = live[i].attachedRigidbody;
             }
 
-            HashSet<(int, int)> now = new HashSet<(int, int)>();
-            List<(Collider, Collider)> begun = new List<(Collider, Collider)>();
+            HashSet<(int, int)> now = touchingNow;
+            now.Clear();
+            begun.Clear();
             for (int i = 0; i < live.Count; i++)
             {
-                if (attached[i] == null)
+                if (ReferenceEquals(attached[i], null))
                 {
                     continue;
                 }
+                Vector3 min = mins[i], max = maxs[i];
                 for (int j = 0; j < live.Count; j++)
                 {
                     // Pairs of two bodies are looked at once; colliders of one body never touch each other.
-                    if (j == i || (attached[j] != null && j < i) || attached[j] == attached[i] || !Touch(live[i], bounds[i], live[j], bounds[j]))
+                    if (maxs[j].x < min.x || mins[j].x > max.x || maxs[j].z < min.z || mins[j].z > max.z || j == i || (j < i && !ReferenceEquals(attached[j], null)) || ReferenceEquals(attached[j], attached[i]) || !Touch(live[i], bounds[i], live[j], bounds[j]))
                     {
                         continue;
                     }
@@ -278,9 +300,10 @@ namespace UnityEngine
                     }
                 }
             }
+            touchingNow = touching;
             touching = now;
 
-            foreach ((Collider a, Collider b) in begun)
+            foreach ((Collider a, Collider b) in begun.ToArray())
             {
                 if (a.isTrigger || b.isTrigger)
                 {

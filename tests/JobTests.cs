@@ -162,7 +162,7 @@ public class JobTests : IDisposable
     {
         Play play = Play.Menu();
         play.StartRound();
-        play.Rank(false);
+        play.Rank(1);
         play.session.Wait(6f);
         GameManager game = play.Game;
         Snake Listed(int i) => game.snakeList.Find(s => s.id == game.listedIds[i]);
@@ -210,7 +210,7 @@ public class JobTests : IDisposable
     {
         Play play = Play.Menu();
         play.StartRound();
-        play.Rank(true);
+        play.Rank(Scene.SpawnHumanCount + 1);
         play.FinishRound(8f);
         Assert.Contains("completedText: FAILED!", play.session.Screen());
 
@@ -220,5 +220,158 @@ public class JobTests : IDisposable
         Assert.Equal(2, play.Game.currentLevelCount);
         Assert.True(play.Player.isStartingFromRevive);
         Assert.Equal(Panel.Type.Game, play.Top);
+    }
+
+    [Fact]
+    public void BadgeQuest_ClaimedInTheTopThree_IsEquippedAndShown()
+    {
+        Play play = Play.Menu();
+        play.StartRound();
+        play.Rank(1);
+        play.FinishRound();
+        play.session.Tap("claimBadgeButton");
+        Assert.True(Play.Logged("[ads] rewarded shown: claimBadge"));
+        play.session.Wait(0.5f);
+        Assert.Equal(1, play.Saved.equippedBadgeIndex);
+        Assert.Contains(1, play.Saved.unlockedBadgeIndexList);
+        Assert.Contains("earnedBadgeNameText: Badge 2", play.session.Screen());
+        Assert.Same(play.Game.gameConfig.badgeQuestList[1].badgeSprite, play.Player.badgeSpriteRenderer.sprite);
+
+        Assert.Contains("badgeNameText: Badge 2", play.Restart().session.Screen());
+    }
+
+    [Fact]
+    public void HeadToHead_FollowsTheLastLevel_AndAWinCountsInTheStreak()
+    {
+        Play play = Play.Menu();
+        play.StartRound();
+        play.Game.currentLevelCount = Scene.LevelCount;
+        play.Rank(5);
+        play.FinishRound();
+        Assert.Contains("nextLevelText: NEXT DUEL", play.session.Screen());
+
+        play.session.Tap("nextLevelButton");
+        play.session.Wait(3.2f);
+        Assert.Equal(Scene.LevelCount + 1, play.Game.currentLevelCount);
+        Assert.Equal(play.Game.gameConfig.versusModeRoundTime, play.Game.roundTimer, 0);
+        Assert.Equal(2, play.Game.snakeList.Count(s => !s.isDead));
+        play.Rank(1);
+        play.FinishRound();
+        Assert.Equal(1, play.Saved.totalWinsCount);
+        Assert.Equal(1, play.Saved.bestWinStreak);
+        Assert.Contains("versusWinsText: 1", play.session.Screen());
+    }
+
+    [Fact]
+    public void Rate_OpensOnceOverLevelCompletedFromLevelFive_AndTheMenuButtonRates()
+    {
+        Play play = Play.Menu();
+        play.StartRound();
+        play.Game.currentLevelCount = 5;
+        play.Rank(1);
+        play.FinishRound(8f);
+        Assert.Equal(Panel.Type.Rate, play.Top);
+        play.session.Tap("rateButton");
+        Assert.True(Play.Logged("[rating] rate (native popup: True)"));
+        Assert.Equal(Panel.Type.TimeOut, play.Top);
+
+        play = Play.Menu();
+        play.session.Tap("rateButton");
+        Assert.True(Play.Logged("[rating] rate (native popup: False)"));
+        Assert.Equal(1, PlayerPrefs.GetInt("GameRated"));
+    }
+
+    [Fact]
+    public void SkinColour_SlidesThePreviewsAndSaves_AndThePlayerWearsIt()
+    {
+        Play play = Play.Menu();
+        MainPanel main = (MainPanel)UIManager.Instance.panels.First(p => p is MainPanel);
+        GameManager.SnakeProperties[] skins = play.Game.snakeProperties;
+        play.session.Tap("chooseColorRightButton");
+        Assert.Equal(1, play.Saved.defaultSkinColorId);
+        Assert.Same(skins[1].snakeMaterial, main.chooseColorSnake2.meshRenderers[0].material);
+        play.session.Wait(0.4f);
+        Assert.Equal(Vector3.zero, main.chooseColorSnake2.transform.localPosition);
+        play.session.Tap("chooseColorLeftButton");
+        play.session.Wait(0.4f);
+        play.session.Tap("chooseColorLeftButton");
+        Assert.Equal(skins.Length - 1, play.Saved.defaultSkinColorId);
+
+        play.StartRound();
+        Assert.Same(skins[skins.Length - 1].snakeMaterial, play.Player.headCube1Renderer.material);
+        Assert.Same(skins[skins.Length - 1].snakeMaterial, play.Player.bodyParts[0].skinCubeRenderer.material);
+    }
+
+    [Fact]
+    public void Settings_OpenAndClose_VibrationGatesHaptics_AndPressesAreReported()
+    {
+        Play play = Play.Menu();
+        play.session.Tap("settingsButton");
+        Assert.Contains("vibrationToggle [on]", play.session.Screen());
+        play.session.Toggle("vibrationToggle");
+        Assert.False(play.Saved.isActiveVibration);
+        Assert.Equal("", Play.Printed(() => play.Game.Vibrate(MoreMountains.NiceVibrations.HapticTypes.LightImpact)));
+
+        int logged = TransportLayer.Log.Count;
+        play.session.Tap("rankingsButton");
+        Assert.Equal(logged, TransportLayer.Log.Count);
+        play.session.Tap("noadsButton");
+        play.session.Tap("restoreIAPButton");
+        Assert.True(Play.Logged("[analytics] UI_Button_MainMenu_NoAds") && Play.Logged("[analytics] UI_Button_Settings_RestoreIAP"));
+        play.session.Tap("settingsPopupExitButton");
+        Assert.DoesNotContain("vibrationToggle", play.session.Screen());
+    }
+
+    [Fact]
+    public void ProgressKept_AcrossARestart()
+    {
+        Play play = Play.Menu();
+        play.session.Tap("chooseColorRightButton");
+        play.session.Tap("settingsButton");
+        play.session.Toggle("vibrationToggle");
+        play.StartRound();
+        play.Rank(1);
+        play.FinishRound();
+
+        play = play.Restart();
+        Assert.Equal(12500, play.Saved.bestScore);
+        Assert.Equal(1, play.Saved.bestLevel);
+        Assert.Equal(1, play.Saved.defaultSkinColorId);
+        Assert.False(play.Saved.isActiveVibration);
+        Assert.True(play.Saved.isTutorialFinished);
+        Assert.Contains("bestScoreText: Best: 12.500", play.session.Screen());
+    }
+
+    [Fact]
+    public void BackButton_OnceShowsTheToast_TwiceQuits()
+    {
+        Play play = Play.Menu();
+        Assert.Contains("[toast] Press back again to exit", Play.Printed(() => play.session.Key(KeyCode.Escape, 0)));
+        Assert.False(play.session.Quit);
+        play.session.Key(KeyCode.Escape, 0);
+        Assert.True(play.session.Quit);
+    }
+
+    [Fact]
+    public void SdkReports_ReachTheSdk()
+    {
+        Play play = Play.Menu();
+        Assert.True(Play.Logged("[ads] banner created") && Play.Logged("[ads] rewarded requested"));
+        Assert.False(Play.Logged("[notifications] initialized"));
+        play.StartRound();
+        Assert.True(Play.Logged("[ads] interstitial requested") && Play.Logged("[analytics] UI_Button_MainMenu_Play") && Play.Logged("[tracking] afdou5 {level=1}"));
+        play.Rank(Scene.SpawnHumanCount + 1);
+        play.FinishRound(8f);
+        play.session.Tap("menuButton");
+        Assert.True(Play.Logged("[ads] interstitial shown") && Play.Logged("[tracking] ivpypo {mediation=mopub, network=na, lineItem=na}"));
+        Assert.Equal(1, play.Saved.interstitialCount);
+        Assert.Equal(Panel.Type.LockUI, play.Top);
+        play.session.Wait(1.1f);
+
+        play.StartRound();
+        play.Rank(Scene.SpawnHumanCount + 1);
+        play.FinishRound(8f);
+        play.session.Tap("menuButton");
+        Assert.True(Play.Logged("[notifications] initialized"));
     }
 }

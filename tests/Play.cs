@@ -83,12 +83,13 @@ public sealed class Play
         session.Wait(afterwards);
     }
 
-    // Every AI ahead of the player, or the player ahead of all.
-    public void Rank(bool playerLast)
+    // Scores that put the player at the given place (1 = first); the AIs get 1000, 2000, 3000...
+    public void Rank(int place)
     {
+        int ais = Game.snakeList.Count - 1, score = 0;
         foreach (Snake snake in Game.snakeList)
         {
-            snake.score = snake == Player ^ playerLast ? 100000 : 10;
+            snake.score = snake == Player ? 1000 * (ais - place + 1) + 500 : score += 1000;
         }
     }
 

@@ -148,7 +148,7 @@ public class Session
         if (ui.GetCurrentPanelType() == Panel.Type.Game || ui.GetCurrentPanelType() == Panel.Type.Tutorial)
         {
             Snake player = game.player;
-            screen.AppendLine(string.Format("  you: {0}, score {1}, level {2}{3}", player.snakeName, player.score, player.currentLevel, player.isDead ? " (out)" : ""));
+            screen.AppendLine(string.Format("  you: {0}, score {1}, level {2} ({3}{4})", player.snakeName, player.score, player.currentLevel, game.gameState, player.isDead ? ", out" : ""));
             for (int i = 0; i < game.listedNames.Count && i < game.scoreStringList.Count; i++)
             {
                 screen.AppendLine(string.Format("  {0,2}. {1} {2}{3}", i + 1, game.listedNames[i], game.scoreStringList[i], game.listedIds[i] == player.id ? "  <- you" : ""));

@@ -14,7 +14,7 @@ public class UnityMainThreadDispatcher : MonoBehaviour
     {
         if (instance == null)
         {
-            throw new Exception("UnityMainThreadDispatcher could not find the UnityMainThreadDispatcher object. Please ensure you have added it to your scene.");
+            throw new Exception("There is no UnityMainThreadDispatcher in the scene.");
         }
         return instance;
     }

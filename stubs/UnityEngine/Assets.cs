@@ -38,10 +38,6 @@ namespace UnityEngine
             floats[propertyName] = value;
         }
 
-        public float GetFloat(string propertyName)
-        {
-            return floats.TryGetValue(propertyName, out float value) ? value : 0f;
-        }
     }
 
     public class Animator : Behaviour

@@ -116,11 +116,6 @@ namespace UnityEngine
         {
             Engine.StopCoroutines(this);
         }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 
     public class YieldInstruction

@@ -13,10 +13,6 @@ namespace UnityEngine
         public int layer;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -44,11 +40,6 @@ namespace UnityEngine
         public Transform transform
         {
             get { return transformComponent; }
-        }
-
-        public GameObject gameObject
-        {
-            get { return this; }
         }
 
         public bool activeSelf
@@ -105,11 +96,6 @@ namespace UnityEngine
                 }
             }
             return default(T);
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return components.Find(c => type.IsInstanceOfType(c) && !c.destroyed);
         }
 
         public T[] GetComponents<T>()

@@ -109,10 +109,6 @@ namespace UnityEngine
             return button == 0 && touch.HasValue;
         }
 
-        public static bool GetMouseButtonDown(int button)
-        {
-            return button == 0 && touch.HasValue && !touchLastFrame.HasValue;
-        }
 
         public static Vector3 mousePosition
         {

@@ -61,8 +61,8 @@ namespace UnityEngine
             return name + " (" + GetType().Name + ")";
         }
 
-        // Destroyed at the end of the frame, as in Unity; the delay is not used by the game.
-        public static void Destroy(Object obj, float t = 0f)
+        // Destroyed at the end of the frame, as in Unity.
+        public static void Destroy(Object obj)
         {
             if (!IsNull(obj))
             {
@@ -88,17 +88,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
             return (T)Engine.Clone(original, parent, position, rotation);
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return Engine.FindObjectOfType<T>();
-        }
-
-        // The components of that type on active objects.
-        public static T[] FindObjectsOfType<T>() where T : Component
-        {
-            return Engine.Find<T>().FindAll(c => c.gameObject.activeInHierarchy).ToArray();
         }
     }
 }

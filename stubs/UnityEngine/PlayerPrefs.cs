@@ -37,10 +37,6 @@ namespace UnityEngine
             return values.ContainsKey(key);
         }
 
-        public static void DeleteKey(string key)
-        {
-            values.Remove(key);
-        }
 
         public static int GetInt(string key, int defaultValue = 0)
         {
@@ -52,15 +48,7 @@ namespace UnityEngine
             values[key] = value.ToString();
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            return values.TryGetValue(key, out string v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
-        }
 
-        public static void SetFloat(string key, float value)
-        {
-            values[key] = value.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
-        }
 
         public static string GetString(string key, string defaultValue = "")
         {

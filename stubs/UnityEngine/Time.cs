@@ -6,17 +6,10 @@ namespace UnityEngine
         public static double timeAsDouble { get; private set; }
         public static float deltaTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
 
         public static float time
         {
             get { return (float)timeAsDouble; }
-        }
-
-        public static float unscaledDeltaTime
-        {
-            get { return deltaTime; }
         }
 
         // One fixed step a frame: the start runs frames of the fixed length.
@@ -25,14 +18,12 @@ namespace UnityEngine
             timeAsDouble += delta;
             deltaTime = delta;
             fixedDeltaTime = delta;
-            frameCount++;
         }
 
         internal static void Reset()
         {
             timeAsDouble = 0;
             deltaTime = 0;
-            frameCount = 0;
         }
     }
 }

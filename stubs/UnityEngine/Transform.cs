@@ -76,12 +76,6 @@ namespace UnityEngine
             set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 lossyScale
         {
             get { return parentTransform == null ? localScaleValue : Vector3.Scale(parentTransform.lossyScale, localScaleValue); }
@@ -140,10 +134,6 @@ namespace UnityEngine
             return worldToLocalMatrix.MultiplyPoint3x4(point);
         }
 
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
 
         public Transform parent
         {
@@ -175,14 +165,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetAsLastSibling()
-        {
-            if (parentTransform != null)
-            {
-                parentTransform.children.Remove(this);
-                parentTransform.children.Add(this);
-            }
-        }
 
         public void SetParent(Transform newParent)
         {

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public struct Bounds : IEquatable<Bounds>
+    public struct Bounds
     {
         private Vector3 m_Center;
         private Vector3 m_Extents;
@@ -23,25 +23,21 @@ namespace UnityEngine
         public Vector3 extents
         {
             get { return m_Extents; }
-            set { m_Extents = value; }
         }
 
         public Vector3 size
         {
             get { return m_Extents * 2f; }
-            set { m_Extents = value * 0.5f; }
         }
 
         public Vector3 min
         {
             get { return m_Center - m_Extents; }
-            set { SetMinMax(value, max); }
         }
 
         public Vector3 max
         {
             get { return m_Center + m_Extents; }
-            set { SetMinMax(min, value); }
         }
 
         public void SetMinMax(Vector3 min, Vector3 max)
@@ -55,30 +51,11 @@ namespace UnityEngine
             SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
         }
 
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.min);
-            Encapsulate(bounds.max);
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
-
         public bool Intersects(Bounds other)
         {
             Vector3 lo = min, hi = max, olo = other.min, ohi = other.max;
             return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
         }
-
-        public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
-        public static bool operator !=(Bounds a, Bounds b) => !(a == b);
-
-        public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
-        public override bool Equals(object other) => other is Bounds b && Equals(b);
-        public override int GetHashCode() => HashCode.Combine(m_Center, m_Extents);
 
         public override string ToString() => "Center: " + m_Center + ", Extents: " + m_Extents;
     }

@@ -61,7 +61,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
             }
-            set { this = Euler(value); }
         }
 
         private static float Wrap(float degrees)
@@ -129,15 +128,10 @@ namespace UnityEngine
         public static Quaternion Normalize(Quaternion q)
         {
             float mag = MathF.Sqrt(Dot(q, q));
-            return mag < Mathf.Epsilon ? identity : new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
+            return mag < 1e-30f ? identity : new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
 
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
 
-        public Quaternion normalized => Normalize(this);
 
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
 

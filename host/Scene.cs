@@ -457,13 +457,13 @@ public static class Scene
 
     private static Panel[] BuildPanels(Transform canvas, UIManager uiManager)
     {
-        FirstPanel first = PanelNode<FirstPanel>("FirstPanel", canvas, Panel.Type.First);
+        FirstPanel first = PanelNode<FirstPanel>("firstPanel", canvas, Panel.Type.First);
         first.backgroundImageRectTransform = Rect("backgroundImageRectTransform", first.transform);
         Text("title", first.transform, "SNAKE ARENA");
         first.nameInputField = UI("nameInputField", first.transform).AddComponent<InputField>();
         first.playButton = Button("playButton", first.transform);
 
-        MainPanel main = PanelNode<MainPanel>("MainPanel", canvas, Panel.Type.Main);
+        MainPanel main = PanelNode<MainPanel>("mainPanel", canvas, Panel.Type.Main);
         main.bestScoreText = Text("bestScoreText", main.transform, "");
         main.bestLevelText = Text("bestLevelText", main.transform, "");
         main.bestWinStreakText = Text("bestWinStreakText", main.transform, "");
@@ -487,23 +487,23 @@ public static class Scene
         GamePanel game = BuildGamePanel(canvas);
         TimeOutPanel timeOut = BuildTimeOutPanel(canvas);
 
-        TutorialPanel tutorial = PanelNode<TutorialPanel>("TutorialPanel", canvas, Panel.Type.Tutorial);
+        TutorialPanel tutorial = PanelNode<TutorialPanel>("tutorialPanel", canvas, Panel.Type.Tutorial);
         tutorial.tutorialText = Text("tutorialText", tutorial.transform, "Draw a loop around the object!");
         tutorial.tutorialFinishText = Text("tutorialFinishText", tutorial.transform, "Well done!");
         tutorial.controlsInfo = UI("controlsInfo", tutorial.transform);
         Text("controlsInfoText", tutorial.controlsInfo.transform, "Swipe to steer");
 
-        RatePanel rate = PanelNode<RatePanel>("RatePanel", canvas, Panel.Type.Rate);
+        RatePanel rate = PanelNode<RatePanel>("ratePanel", canvas, Panel.Type.Rate);
         rate.isAlwaysPopup = true;
         rate.filterImage = UI("filterImage", rate.transform, false);
         Text("rateText", rate.transform, "Enjoying the game? Rate us!");
         rate.rateButton = Button("rateButton", rate.transform);
         rate.closeButton = Button("closeButton", rate.transform);
 
-        Panel lockUI = PanelNode<Panel>("LockUIPanel", canvas, Panel.Type.LockUI);
+        Panel lockUI = PanelNode<Panel>("lockUIPanel", canvas, Panel.Type.LockUI);
         lockUI.isAlwaysPopup = true;
         lockUI.filterImage = UI("filterImage", lockUI.transform, false);
-        Panel empty = PanelNode<Panel>("EmptyPanel", canvas, Panel.Type.Empty);
+        Panel empty = PanelNode<Panel>("emptyPanel", canvas, Panel.Type.Empty);
 
         uiManager.gamePanel = game;
         uiManager.timeOutPanel = timeOut;
@@ -523,7 +523,7 @@ public static class Scene
 
     private static GamePanel BuildGamePanel(Transform canvas)
     {
-        GamePanel game = PanelNode<GamePanel>("GamePanel", canvas, Panel.Type.Game);
+        GamePanel game = PanelNode<GamePanel>("gamePanel", canvas, Panel.Type.Game);
         Transform t = game.transform;
         game.timerParent = UI("timerParent", t);
         game.timerBackgroundImage = Image("timerBackgroundImage", game.timerParent.transform);
@@ -565,7 +565,7 @@ public static class Scene
 
     private static TimeOutPanel BuildTimeOutPanel(Transform canvas)
     {
-        TimeOutPanel panel = PanelNode<TimeOutPanel>("TimeOutPanel", canvas, Panel.Type.TimeOut);
+        TimeOutPanel panel = PanelNode<TimeOutPanel>("timeOutPanel", canvas, Panel.Type.TimeOut);
         Transform t = panel.transform;
         panel.particleCameraObject = UI("particleCameraObject", t);
         panel.particleImageObject = UI("particleImageObject", t);

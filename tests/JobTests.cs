@@ -53,10 +53,15 @@ public class JobTests : IDisposable
         Assert.Equal(GameManager.GameState.PAUSED, play.Game.gameState);
         Assert.True(tutorial.ghost.activeSelf);
 
-        foreach (Target target in tutorial.targetArray)
+        for (int i = 0; i < tutorial.targetArray.Length; i++)
         {
-            play.Circle(target.transform.position);
-            Assert.True(target.isEaten);
+            play.Circle(tutorial.targetArray[i].transform.position);
+            Assert.True(tutorial.targetArray[i].isEaten);
+            if (i + 1 < tutorial.targetArray.Length)
+            {
+                play.session.Wait(0);
+                Assert.Equal(tutorial.targetArray[i + 1].transform.localPosition.z, tutorial.targetIndicator.localPosition.z);
+            }
         }
         Assert.True(play.Saved.isTutorialFinished);
         Assert.False(play.Saved.isSkippedTutorial);

@@ -31,7 +31,7 @@ public static class Scene
         cameraRoot.tag = "MainCamera";
         CameraController cameraController = cameraRoot.AddComponent<CameraController>();
 
-        SaveManager saveManager = Node("SaveManager", managers.transform).AddComponent<SaveManager>();
+        Node("SaveManager", managers.transform).AddComponent<SaveManager>();
         Node("SessionCounter", managers.transform).AddComponent<SessionCounter>();
         PoolManager poolManager = Node("PoolManager", managers.transform).AddComponent<PoolManager>();
         UIManager uiManager = Node("UIManager", managers.transform).AddComponent<UIManager>();

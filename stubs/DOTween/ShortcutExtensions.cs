@@ -1,5 +1,4 @@
-// Stand-in for DOTween (DG.Tweening): the DO* shortcuts on Transform, RectTransform, Image and TMP_Text (TextMeshProUGUI).
-using TMPro;
+// Stand-in for DOTween (DG.Tweening): the DO* shortcuts on Transform, RectTransform, Image and the texts (Graphic).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -70,27 +69,16 @@ namespace DG.Tweening
             }, endValue, duration, target);
         }
 
-        /// <summary>Tweens the alpha of the image's colour.</summary>
-        public static Tweener DOFade(this Image target, float endValue, float duration)
-        {
-            return DOTween.Float(() => target.color.a, a =>
-            {
-                Color c = target.color;
-                c.a = a;
-                target.color = c;
-            }, endValue, duration, target);
-        }
-
         public static Tweener DOFillAmount(this Image target, float endValue, float duration)
         {
             return DOTween.Float(() => target.fillAmount, f => target.fillAmount = f, endValue, duration, target);
         }
     }
 
-    public static class ShortcutExtensionsTMPText
+    public static class ShortcutExtensionsGraphic
     {
-        /// <summary>Tweens the alpha of the text's colour.</summary>
-        public static Tweener DOFade(this TMP_Text target, float endValue, float duration)
+        /// <summary>Tweens the alpha of the colour of an Image or a text (TMP_Text is a Graphic here).</summary>
+        public static Tweener DOFade(this Graphic target, float endValue, float duration)
         {
             return DOTween.Float(() => target.color.a, a =>
             {

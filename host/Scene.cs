@@ -43,6 +43,8 @@ public static class Scene
         gameManager.snakeLayer = 1 << SnakeLayer;
         gameManager.snakeBodyLayer = 1 << SnakeBodyLayer;
         gameManager.targetLayer = 1 << TargetLayer;
+        // The project's collision matrix: a snake's own body parts, right behind its head, don't stop it.
+        Physics.IgnoreLayerCollision(SnakeLayer, SnakeBodyLayer);
         gameManager.gameCamera = camera;
         gameManager.cameraController = cameraController;
         gameManager.transparentShader = new Shader { name = "Transparent" };
@@ -194,7 +196,7 @@ public static class Scene
             rotationSpeedFactorMax = 3f,
             meshFadeOutTime = 0.5f,
             respawnCooldown = 3,
-            bodyGainRatioFactor = 0.5f,
+            bodyGainRatioFactor = 0.005f,
             multipleTargetsCountFactor = 0.3f,
             multipleTargetingAreaFactor = 1,
             multipleTargetingStartTime = 10,
@@ -230,7 +232,7 @@ public static class Scene
             lastScale = 2.5f,
             scoreFactor = 1 + 0.5f * index,
             targetParticleFactor = 1,
-            limitScoreForLoserAI = 60 * (index + 1) * (1 + 0.5f * index),
+            limitScoreForLoserAI = 6000 * (index + 1) * (1 + 0.5f * index),
             roundTime = 70 + 2 * index,
             startLevel = 15,
             maxLevel = 45,
@@ -248,7 +250,7 @@ public static class Scene
         level.levelParent = Node("levelParent", root.transform);
         System.Random random = new System.Random(100 + index);
         // (footprint, height, score, count); the last kind has two colliders, which makes it an obstacle to the AI.
-        (float size, float height, int score, int count)[] kinds = { (0.8f, 0.8f, 1, 30), (1.6f, 1.2f, 3, 15), (3f, 2f, 10, 6), (5f, 3f, 30, 3) };
+        (float size, float height, int score, int count)[] kinds = { (0.8f, 0.8f, 100, 30), (1.6f, 1.2f, 300, 15), (3f, 2f, 1000, 6), (5f, 3f, 3000, 3) };
         for (int k = 0; k < kinds.Length; k++)
         {
             for (int n = 0; n < kinds[k].count; n++)
@@ -340,6 +342,8 @@ public static class Scene
         }
         snake.isGhost = kind == SnakeKind.Ghost;
         snake.thisCollider = Box(body, Vector3.zero, Vector3.one);
+        // The ghost only shows the way: Snake turns the collider on for every other snake.
+        snake.thisCollider.enabled = kind != SnakeKind.Ghost;
 
         snake.headModel = Node("headModel", body.transform).transform;
         snake.headCube1Renderer = Cube("headCube1Renderer", snake.headModel, Vector3.zero, Vector3.one, Color.white);
@@ -347,7 +351,6 @@ public static class Scene
 
         GameObject headTrigger = Node("HeadTrigger", body.transform);
         headTrigger.tag = "HeadTrigger";
-        headTrigger.layer = SnakeLayer;
         headTrigger.AddComponent<HeadTrigger>();
         snake.headTriggerCollider = Box(headTrigger, Vector3.zero, new Vector3(0.9f, 1, 0.9f), true);
 
@@ -414,9 +417,9 @@ public static class Scene
         tutorialLines.targetIndicator = Node("targetIndicator", root.transform).transform;
         tutorialLines.targetArray = new[]
         {
-            BuildTarget("Target 1", root.transform, new Vector3(0, 0, 16), 1.2f, 1, 3, false),
-            BuildTarget("Target 2", root.transform, new Vector3(10, 0, 24), 1.2f, 1, 3, false),
-            BuildTarget("Target 3", root.transform, new Vector3(-6, 0, 32), 1.6f, 1.2f, 5, false),
+            BuildTarget("Target 1", root.transform, new Vector3(0, 0, 16), 1.2f, 1, 300, false),
+            BuildTarget("Target 2", root.transform, new Vector3(10, 0, 24), 1.2f, 1, 300, false),
+            BuildTarget("Target 3", root.transform, new Vector3(-6, 0, 32), 1.6f, 1.2f, 500, false),
         };
         Snake ghost = BuildSnake("ghost", root.transform, false, SnakeKind.Ghost);
         ghost.transform.parent.localPosition = new Vector3(4, 0, 16);

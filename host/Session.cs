@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Text;
 using TMPro;
 using UnityEngine;
@@ -101,8 +103,9 @@ public class Session
         Wait(0);
     }
 
-    // What the screen shows: the open panel and popup with their texts and buttons, and in a round the timer,
-    // the player's score and level and the ranking.
+    // What the screen shows: the open panel and popup with their texts and buttons, on the Main menu the centred
+    // preview's skin, and in a round the timer, the player's score, level, place, heading, skin and badge, the
+    // nearest targets and the ranking.
     public string Screen()
     {
         StringBuilder screen = new StringBuilder();
@@ -145,10 +148,26 @@ public class Session
             }
         }
         AppendResults(screen, ui.timeOutPanel);
+        if (ui.GetCurrentPanelType() == Panel.Type.Main)
+        {
+            // The preview snake nearest the centre (a slide takes 0.3 s).
+            MainPanel main = (MainPanel)Array.Find(ui.panels, p => p is MainPanel);
+            ChooseColor centred = Math.Abs(main.chooseColorSnake1.transform.localPosition.x) <= Math.Abs(main.chooseColorSnake2.transform.localPosition.x) ? main.chooseColorSnake1 : main.chooseColorSnake2;
+            screen.Append("  skin: ").AppendLine(centred.meshRenderers[0].material.name);
+        }
         if (ui.GetCurrentPanelType() == Panel.Type.Game || ui.GetCurrentPanelType() == Panel.Type.Tutorial)
         {
             Snake player = game.player;
-            screen.AppendLine(string.Format("  you: {0}, score {1}, level {2} ({3}{4})", player.snakeName, player.score, player.currentLevel, game.gameState, player.isDead ? ", out" : ""));
+            Vector3 head = player.transform.position, forward = player.headModel.forward;
+            SpriteRenderer badge = player.badgeSpriteRenderer;
+            screen.AppendLine(string.Format(CultureInfo.InvariantCulture, "  you: {0}, score {1}, level {2} ({3}{4}), at ({5:0.0}, {6:0.0}) heading {7:0}, skin {8}{9}",
+                player.snakeName, player.score, player.currentLevel, game.gameState, player.isDead ? ", out" : "", head.x, head.z,
+                (Math.Atan2(forward.x, forward.z) * 180 / Math.PI + 360) % 360, player.headCube1Renderer.material.name,
+                badge.gameObject.activeInHierarchy && badge.sprite != null ? ", badge " + badge.sprite.name : ""));
+            IEnumerable<Target> targets = ui.GetCurrentPanelType() == Panel.Type.Tutorial ? new[] { game.tutorialLines.currentTarget }
+                : game.GetCurrentLevel().targetArray.OrderBy(t => Vector3.Distance(t.transform.position, head));
+            screen.AppendLine("  targets: " + string.Join(", ", targets.Where(t => t != null && !t.isEaten && t.gameObject.activeInHierarchy).Take(3)
+                .Select(t => string.Format(CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0}) {2}", t.transform.position.x, t.transform.position.z, t.eatScore))));
             for (int i = 0; i < game.listedNames.Count && i < game.scoreStringList.Count; i++)
             {
                 screen.AppendLine(string.Format("  {0,2}. {1} {2}{3}", i + 1, game.listedNames[i], game.scoreStringList[i], game.listedIds[i] == player.id ? "  <- you" : ""));

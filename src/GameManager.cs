@@ -1300,6 +1300,14 @@ public class GameManager : MonoBehaviour
         }
         else
         {
+            // As in Revive: the next round is head-to-head with a new opponent, so every AI ends.
+            for (int i = snakeList.Count - 1; i >= 0; i--)
+            {
+                if (snakeList[i].id != player.id)
+                {
+                    snakeList[i].OnGameEnded(false, Snake.DieReason.GAME_FINISHED);
+                }
+            }
             StartGame(0, StartGameType.HEAD_TO_HEAD);
         }
     }

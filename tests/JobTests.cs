@@ -40,7 +40,8 @@ public class JobTests : IDisposable
         play = Play.Menu();
         play.session.Type("nameInputField", "");
         play.StartRound();
-        Assert.Equal("boas.io", play.Player.snakeName);
+        Assert.NotEqual("", play.Player.snakeName);
+        Assert.Equal(PlayerPrefs.GetString("PlayerName"), play.Player.snakeName);
     }
 
     [Fact]
@@ -109,12 +110,15 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void Steer_KeysAndDragTurnTheSnake_WhichAlwaysMovesAhead()
+    public void Steer_KeysAndDragTurnTheSnake_WhichAlwaysMovesAhead_InsideTheWalls()
     {
         Play play = Play.Menu();
         play.StartRound();
         play.session.Key(KeyCode.D, 0.5f);
         Assert.True(Vector3.Angle(play.Player.headModel.forward, Vector3.right) < 1);
+        // The right wall's inner face is at ArenaHalfSize - 1; the head is a unit wide.
+        play.session.Key(KeyCode.D, 10f);
+        Assert.Equal(Scene.ArenaHalfSize - 1.5f, play.Player.transform.position.x, 1);
 
         Vector3 start = play.Player.transform.position;
         play.session.Drag(0, 300, 0.5f);
@@ -128,12 +132,12 @@ public class JobTests : IDisposable
     {
         Play play = Play.Menu();
         play.StartRound();
-        Target target = play.Game.gameConfig.levels[0].targetArray.OrderBy(t => Vector3.Distance(t.transform.position, play.Player.transform.position)).First(t => t.eatScore == 3);
+        Target target = play.Game.gameConfig.levels[0].targetArray.OrderBy(t => Vector3.Distance(t.transform.position, play.Player.transform.position)).First(t => t.eatScore == 300);
         float scale = play.Player.transform.localScale.x, speed = play.Player.movementSpeed;
         string printed = Play.Printed(() => play.Circle(target.transform.position));
 
         Assert.True(target.isEaten);
-        Assert.True(play.Player.score >= 3);
+        Assert.True(play.Player.score >= 300);
         Assert.True(play.Player.currentLevel > play.Game.gameConfig.levels[0].startLevel);
         Assert.Equal(play.Player.currentLevel, play.Player.bodyParts.Count);
         Assert.True(play.Player.transform.localScale.x > scale);
@@ -150,16 +154,21 @@ public class JobTests : IDisposable
         play.StartRound();
         Snake[] ais = play.Game.snakeList.Where(s => s != play.Player).ToArray();
         Vector3[] start = ais.Select(s => s.transform.position).ToArray();
+        float[] farthest = new float[ais.Length];
         bool targeting = false;
         for (int i = 0; i < 60; i++)
         {
             play.session.Wait(1f);
             targeting |= ais.Any(s => s.enemyBrain.state == Brain.AIState.Targeting);
+            for (int a = 0; a < ais.Length; a++)
+            {
+                farthest[a] = Mathf.Max(farthest[a], Vector3.Distance(ais[a].transform.position, start[a]));
+            }
         }
         Assert.True(targeting);
-        Assert.All(ais, s => Assert.True(Vector3.Distance(s.transform.position, start[Array.IndexOf(ais, s)]) > 5));
+        Assert.All(farthest, d => Assert.True(d > 5));
         Assert.True(ais.Count(s => s.score > 0) >= 3);
-        Assert.All(ais, s => Assert.InRange(Mathf.Max(Mathf.Abs(s.transform.position.x), Mathf.Abs(s.transform.position.z)), 0, Scene.ArenaHalfSize + 3));
+        Assert.All(ais, s => Assert.InRange(Mathf.Max(Mathf.Abs(s.transform.position.x), Mathf.Abs(s.transform.position.z)), 0, Scene.ArenaHalfSize - 1));
     }
 
     [Fact]
@@ -194,6 +203,7 @@ public class JobTests : IDisposable
     {
         Play play = Play.Menu();
         play.StartRound();
+        play.Rank(5);
         play.FinishRound();
         string screen = play.session.Screen();
         Assert.Equal(Panel.Type.TimeOut, play.Top);
@@ -259,7 +269,7 @@ public class JobTests : IDisposable
         play.session.Wait(3.2f);
         Assert.Equal(Scene.LevelCount + 1, play.Game.currentLevelCount);
         Assert.Equal(play.Game.gameConfig.versusModeRoundTime, play.Game.roundTimer, 0);
-        Assert.Equal(2, play.Game.snakeList.Count(s => !s.isDead));
+        Assert.Equal(2, play.Game.snakeList.Count);
         play.Rank(1);
         play.FinishRound();
         Assert.Equal(1, play.Saved.totalWinsCount);
@@ -339,12 +349,12 @@ public class JobTests : IDisposable
         play.FinishRound();
 
         play = play.Restart();
-        Assert.Equal(12500, play.Saved.bestScore);
+        Assert.Equal(12500000, play.Saved.bestScore);
         Assert.Equal(1, play.Saved.bestLevel);
         Assert.Equal(1, play.Saved.defaultSkinColorId);
         Assert.False(play.Saved.isActiveVibration);
         Assert.True(play.Saved.isTutorialFinished);
-        Assert.Contains("bestScoreText: Best: 12.500", play.session.Screen());
+        Assert.Contains("bestScoreText: Best: 12.500.000", play.session.Screen());
     }
 
     [Fact]

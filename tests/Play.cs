@@ -83,13 +83,13 @@ public sealed class Play
         session.Wait(afterwards);
     }
 
-    // Scores that put the player at the given place (1 = first); the AIs get 1000, 2000, 3000...
+    // Scores that put the player at the given place (1 = first); the AIs get 1000000, 2000000, 3000000...
     public void Rank(int place)
     {
         int ais = Game.snakeList.Count - 1, score = 0;
         foreach (Snake snake in Game.snakeList)
         {
-            snake.score = snake == Player ? 1000 * (ais - place + 1) + 500 : score += 1000;
+            snake.score = snake == Player ? 1000000 * (ais - place + 1) + 500000 : score += 1000000;
         }
     }
 

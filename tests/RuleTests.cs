@@ -38,10 +38,10 @@ public class RuleTests : IDisposable
         play.Player.score = 40;
         Assert.Equal(0, brain.CalculateNewEatScore(80));
 
-        // Winner (fails later): its factor, rounded down to tens, unless it would reach that level's limit (600).
+        // Winner (fails later): its factor, rounded down to tens, unless it would reach that level's limit (60000).
         brain.failLevelId = 3;
         Assert.Equal(130, brain.CalculateNewEatScore(91.7f));
-        brain.ownerSnake.score = 500;
+        brain.ownerSnake.score = 59900;
         Assert.Equal(0, brain.CalculateNewEatScore(91.7f));
 
         // A better AI on a level with its setting, a survivor of all levels, and any AI in the duels.
@@ -75,6 +75,29 @@ public class RuleTests : IDisposable
         Assert.Equal(plan.OrderBy(i => i), plan);
         Assert.InRange(plan.Count(i => i == Scene.LevelCount), 2, (Scene.SpawnHumanCount + 1) / 2);
         Assert.All(plan, i => Assert.True(i <= Scene.LevelCount - 2 || i == Scene.LevelCount));
+    }
+
+    [Fact]
+    public void Brain_TurnsAwayFromTheWallsAndFromObstacleTargets()
+    {
+        Play play = Round();
+        Brain brain = play.Game.snakeList[1].enemyBrain;
+        Transform head = brain.ownerSnake.transform;
+        float half = brain.ownerSnake.thisCollider.bounds.extents.x;
+
+        // Into the top wall (its inner face at ArenaHalfSize - 1): only the part into it turns back.
+        brain.direction = brain.newDirection = new Vector3(0.6f, 0, 0.8f);
+        head.position = new Vector3(0, head.position.y, Scene.ArenaHalfSize - 1 - half + 0.05f);
+        play.session.Wait(0);
+        Assert.True(brain.newDirection.z < 0 && brain.newDirection.x > 0);
+        Assert.True(head.position.z <= Scene.ArenaHalfSize - 1 - half + 0.01f);
+
+        // Into an obstacle (a target with two colliders): back the way it came.
+        Transform obstacle = play.Game.gameConfig.levels[0].targetArray.First(t => t.colliderArray.Length > 1).transform;
+        brain.direction = brain.newDirection = Vector3.right;
+        head.position = new Vector3(obstacle.position.x - obstacle.localScale.x / 2 - half + 0.05f, head.position.y, obstacle.position.z);
+        play.session.Wait(0);
+        Assert.True(brain.newDirection.x < 0);
     }
 
     [Fact]

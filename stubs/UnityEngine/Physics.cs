@@ -1,7 +1,10 @@
-// Stand-in for the Unity engine (UnityEngine): physics without contact response. Rigidbodies move by their
-// velocity; colliders touch when their world bounds overlap (a MeshCollider: one of its triangles on the ground
-// plane x/z against the other's bounds, heights overlapping); OnTriggerEnter / OnCollisionEnter are sent on the step
-// in which touching begins, for pairs where at least one collider has an attached Rigidbody.
+// Stand-in for the Unity engine (UnityEngine): plain physics. Rigidbodies move by their velocity; where a moving
+// (non-kinematic) body's solid collider then overlaps a static solid collider (one with no Rigidbody), the body is
+// moved back out along the ground axis (x or z) of least overlap and loses the velocity's part into it. Colliders
+// touch when their world bounds overlap (a MeshCollider: one of its triangles on the ground plane x/z against the
+// other's bounds, heights overlapping); OnTriggerEnter / OnCollisionEnter are sent on the step in which touching
+// begins, for pairs where at least one collider has an attached Rigidbody, and reach a collider only while both
+// are still enabled and active. Layer pairs set by IgnoreLayerCollision neither touch nor push.
 using System;
 using System.Collections.Generic;
 
@@ -11,12 +14,6 @@ namespace UnityEngine
     {
         public Vector3 velocity;
         public bool isKinematic;
-
-        public Vector3 position
-        {
-            get { return transform.position; }
-            set { transform.position = value; }
-        }
 
         internal override void OnAttached()
         {
@@ -233,12 +230,21 @@ namespace UnityEngine
         private static Bounds[] bounds = new Bounds[0];
         private static Vector3[] mins = new Vector3[0], maxs = new Vector3[0];
         private static Rigidbody[] attached = new Rigidbody[0];
+        private static int[] layers = new int[0];
+        private static readonly bool[,] ignoredLayers = new bool[32, 32];
 
         internal static void Reset()
         {
             bodies.Clear();
             colliders.Clear();
             touching.Clear();
+            Array.Clear(ignoredLayers);
+        }
+
+        public static void IgnoreLayerCollision(int layer1, int layer2)
+        {
+            ignoredLayers[layer1, layer2] = true;
+            ignoredLayers[layer2, layer1] = true;
         }
 
         internal static void Simulate(float deltaTime)
@@ -265,6 +271,7 @@ namespace UnityEngine
                 mins = new Vector3[live.Count * 2];
                 maxs = new Vector3[live.Count * 2];
                 attached = new Rigidbody[live.Count * 2];
+                layers = new int[live.Count * 2];
             }
             for (int i = 0; i < live.Count; i++)
             {
@@ -273,31 +280,43 @@ namespace UnityEngine
                 maxs[i] = bounds[i].max;
                 // Engine objects here are alive: plain reference tests keep the pair loop cheap.
                 attached[i] = live[i].attachedRigidbody;
+                layers[i] = live[i].gameObject.layer;
             }
 
             HashSet<(int, int)> now = touchingNow;
             now.Clear();
             begun.Clear();
+            // Contact response first: a moving body's solid colliders against the static solid ones.
+            for (int i = 0; i < live.Count; i++)
+            {
+                if (ReferenceEquals(attached[i], null) || attached[i].isKinematic || live[i].isTrigger)
+                {
+                    continue;
+                }
+                for (int j = 0; j < live.Count; j++)
+                {
+                    if (!ReferenceEquals(attached[j], null) || live[j].isTrigger || !Overlap(i, j))
+                    {
+                        continue;
+                    }
+                    Push(attached[i], i, j);
+                    Touched(i, j, now);
+                }
+            }
             for (int i = 0; i < live.Count; i++)
             {
                 if (ReferenceEquals(attached[i], null))
                 {
                     continue;
                 }
-                Vector3 min = mins[i], max = maxs[i];
                 for (int j = 0; j < live.Count; j++)
                 {
                     // Pairs of two bodies are looked at once; colliders of one body never touch each other.
-                    if (maxs[j].x < min.x || mins[j].x > max.x || maxs[j].z < min.z || mins[j].z > max.z || j == i || (j < i && !ReferenceEquals(attached[j], null)) || ReferenceEquals(attached[j], attached[i]) || !Touch(live[i], bounds[i], live[j], bounds[j]))
+                    if ((j < i && !ReferenceEquals(attached[j], null)) || ReferenceEquals(attached[j], attached[i]) || !Overlap(i, j))
                     {
                         continue;
                     }
-                    (int, int) key = Key(live[i], live[j]);
-                    now.Add(key);
-                    if (!touching.Contains(key))
-                    {
-                        begun.Add((live[i], live[j]));
-                    }
+                    Touched(i, j, now);
                 }
             }
             touchingNow = touching;
@@ -307,13 +326,64 @@ namespace UnityEngine
             {
                 if (a.isTrigger || b.isTrigger)
                 {
-                    Notify(a, "OnTriggerEnter", b);
-                    Notify(b, "OnTriggerEnter", a);
+                    Notify(a, b, "OnTriggerEnter", b);
+                    Notify(b, a, "OnTriggerEnter", a);
                 }
                 else
                 {
-                    Notify(a, "OnCollisionEnter", new Collision { collider = b });
-                    Notify(b, "OnCollisionEnter", new Collision { collider = a });
+                    Notify(a, b, "OnCollisionEnter", new Collision { collider = b });
+                    Notify(b, a, "OnCollisionEnter", new Collision { collider = a });
+                }
+            }
+        }
+
+        // Do the live colliders i and j (not the same, of layers that collide) touch after this step's moves?
+        private static bool Overlap(int i, int j)
+        {
+            return maxs[j].x >= mins[i].x && mins[j].x <= maxs[i].x && maxs[j].z >= mins[i].z && mins[j].z <= maxs[i].z
+                && j != i && !ignoredLayers[layers[i], layers[j]] && Touch(live[i], bounds[i], live[j], bounds[j]);
+        }
+
+        private static void Touched(int i, int j, HashSet<(int, int)> now)
+        {
+            (int, int) key = Key(live[i], live[j]);
+            if (now.Add(key) && !touching.Contains(key))
+            {
+                begun.Add((live[i], live[j]));
+            }
+        }
+
+        // Moves the body out of the static collider j along x or z, whichever needs less, with the colliders
+        // of the body; the velocity's part into j is taken away.
+        private static void Push(Rigidbody body, int i, int j)
+        {
+            float right = maxs[j].x - mins[i].x, left = maxs[i].x - mins[j].x;
+            float forward = maxs[j].z - mins[i].z, back = maxs[i].z - mins[j].z;
+            Vector3 shift;
+            if (Mathf.Min(right, left) <= Mathf.Min(forward, back))
+            {
+                shift = new Vector3(right < left ? right : -left, 0, 0);
+                if (shift.x * body.velocity.x < 0)
+                {
+                    body.velocity.x = 0;
+                }
+            }
+            else
+            {
+                shift = new Vector3(0, 0, forward < back ? forward : -back);
+                if (shift.z * body.velocity.z < 0)
+                {
+                    body.velocity.z = 0;
+                }
+            }
+            body.transform.position += shift;
+            for (int k = 0; k < live.Count; k++)
+            {
+                if (ReferenceEquals(attached[k], body))
+                {
+                    bounds[k] = new Bounds(bounds[k].center + shift, maxs[k] - mins[k]);
+                    mins[k] += shift;
+                    maxs[k] += shift;
                 }
             }
         }
@@ -341,15 +411,16 @@ namespace UnityEngine
             return true;
         }
 
-        private static void Notify(Collider self, string message, object argument)
+        // Sends the message to the collider's object and its body's, each only while both colliders are live.
+        private static void Notify(Collider self, Collider other, string message, object argument)
         {
-            if (self.destroyed)
+            if (!self.Live || !other.Live)
             {
                 return;
             }
             Engine.Send(self.gameObject, message, argument);
             Rigidbody body = self.attachedRigidbody;
-            if (body != null && body.gameObject != self.gameObject)
+            if (body != null && body.gameObject != self.gameObject && self.Live && other.Live)
             {
                 Engine.Send(body.gameObject, message, argument);
             }

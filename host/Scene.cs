@@ -232,7 +232,8 @@ public static class Scene
             lastScale = 2.5f,
             scoreFactor = 1 + 0.5f * index,
             targetParticleFactor = 1,
-            limitScoreForLoserAI = 6000 * (index + 1) * (1 + 0.5f * index),
+            // Near what a player who captures now and then has by this level, so that the level's loser stays beatable.
+            limitScoreForLoserAI = 600 * (index + 1) * (1 + 0.5f * index),
             roundTime = 70 + 2 * index,
             startLevel = 15,
             maxLevel = 45,

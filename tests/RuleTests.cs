@@ -38,10 +38,10 @@ public class RuleTests : IDisposable
         play.Player.score = 40;
         Assert.Equal(0, brain.CalculateNewEatScore(80));
 
-        // Winner (fails later): its factor, rounded down to tens, unless it would reach that level's limit (60000).
+        // Winner (fails later): its factor, rounded down to tens, unless it would reach that level's limit (6000).
         brain.failLevelId = 3;
         Assert.Equal(130, brain.CalculateNewEatScore(91.7f));
-        brain.ownerSnake.score = 59900;
+        brain.ownerSnake.score = 5900;
         Assert.Equal(0, brain.CalculateNewEatScore(91.7f));
 
         // A better AI on a level with its setting, a survivor of all levels, and any AI in the duels.

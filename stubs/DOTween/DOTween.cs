@@ -6,17 +6,17 @@ using UnityEngine;
 namespace DG.Tweening
 {
     public delegate T DOGetter<out T>();
-    public delegate void DOSetter<in T>(T pNewValue);
+    public delegate void DOSetter<in T>(T value);
     public delegate void TweenCallback();
 
     public enum LoopType { Restart, Yoyo }
 
-    /// <summary>Accepted and ignored: every tween plays linearly.</summary>
+    // Accepted and ignored: every tween plays linearly.
     public enum Ease { Linear }
 
     public static class DOTween
     {
-        /// <summary>Tweens playing on their own (not inside a sequence), in creation order.</summary>
+        // Tweens playing on their own (not inside a sequence), in creation order.
         internal static readonly List<Tween> active = new List<Tween>();
 
         public static void SetTweensCapacity(int tweenersCapacity, int sequencesCapacity)
@@ -43,7 +43,7 @@ namespace DG.Tweening
             return Make(getter, setter, endValue, duration, null, Vector2.LerpUnclamped, (a, b) => a + b);
         }
 
-        /// <summary>Tweens a virtual value from startValue to endValue, handing each step to the setter.</summary>
+        // Tweens a virtual value from startValue to endValue, handing each step to the setter.
         public static Tweener To(DOSetter<float> setter, float startValue, float endValue, float duration)
         {
             return Float(() => startValue, setter, endValue, duration, null);
@@ -59,8 +59,8 @@ namespace DG.Tweening
             return Make(getter, setter, endValue, duration, target, Vector3.LerpUnclamped, (a, b) => a + b);
         }
 
-        /// <summary>The start value is read when the tween starts; SetRelative makes the end value an offset from it.</summary>
-        static Tweener Make<T>(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, UnityEngine.Object target,
+        // The start value is read when the tween starts; SetRelative makes the end value an offset from it.
+        private static Tweener Make<T>(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, UnityEngine.Object target,
             Func<T, T, float, T> lerp, Func<T, T, T> add)
         {
             return new Tweener(duration, target, relative =>
@@ -71,7 +71,7 @@ namespace DG.Tweening
             });
         }
 
-        /// <summary>One frame, called by the engine after the coroutines. Tweens made during it start on the next one.</summary>
+        // One frame, called by the engine after the coroutines. Tweens made during it start on the next one.
         internal static void Tick(float deltaTime)
         {
             foreach (Tween tween in active.ToArray())
@@ -93,7 +93,7 @@ namespace DG.Tweening
             active.RemoveAll(t => !t.alive);
         }
 
-        /// <summary>Safe mode: an exception in a callback is logged and the tween goes on.</summary>
+        // Safe mode: an exception in a callback is logged and the tween goes on.
         internal static void Call(TweenCallback callback)
         {
             try
@@ -106,7 +106,7 @@ namespace DG.Tweening
             }
         }
 
-        /// <summary>Kills every tween without callbacks (between tests).</summary>
+        // Kills every tween without callbacks (between tests).
         internal static void ResetAll()
         {
             foreach (Tween tween in active)
@@ -119,7 +119,7 @@ namespace DG.Tweening
 
     public static class DOVirtual
     {
-        /// <summary>A tween that does nothing but call back after the delay (timeScale is always 1).</summary>
+        // A tween that does nothing but call back after the delay (timeScale is always 1).
         public static Tween DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale = true)
         {
             return DOTween.Sequence().InsertCallback(delay, callback);

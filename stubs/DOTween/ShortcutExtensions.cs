@@ -77,7 +77,7 @@ namespace DG.Tweening
 
     public static class ShortcutExtensionsGraphic
     {
-        /// <summary>Tweens the alpha of the colour of an Image or a text (TMP_Text is a Graphic here).</summary>
+        // Tweens the alpha of the colour of an Image or a text (TMP_Text is a Graphic here).
         public static Tweener DOFade(this Graphic target, float endValue, float duration)
         {
             return DOTween.Float(() => target.color.a, a =>

@@ -18,19 +18,19 @@ namespace DG.Tweening
             DOTween.active.Add(this);
         }
 
-        /// <summary>Length of all loops, for a tween inside a sequence (where loops are finite).</summary>
+        // Length of all loops, for a tween inside a sequence (where loops are finite).
         internal float FullDuration => duration * loops;
 
-        /// <summary>DOTween's safe mode: a tween on a destroyed object is dropped silently.</summary>
+        // DOTween's safe mode: a tween on a destroyed object is dropped silently.
         internal bool TargetGone => !ReferenceEquals(target, null) && target == null;
 
-        /// <summary>Reads the start values, when the tween first starts.</summary>
+        // Reads the start values, when the tween first starts.
         internal abstract void Startup();
 
-        /// <summary>Shows the tween at pos seconds after its start (0..FullDuration).</summary>
+        // Shows the tween at pos seconds after its start (0..FullDuration).
         internal abstract void Render(float pos);
 
-        /// <summary>Back to the start values, when an enclosing sequence restarts a loop.</summary>
+        // Back to the start values, when an enclosing sequence restarts a loop.
         internal abstract void Rewind();
 
         internal virtual void DoKill()
@@ -38,7 +38,7 @@ namespace DG.Tweening
             alive = false;
         }
 
-        /// <summary>The loop pos falls in and the time inside it; the very end stays in the last loop.</summary>
+        // The loop pos falls in and the time inside it; the very end stays in the last loop.
         internal int LoopAt(float pos, out float local)
         {
             if (duration <= 0f)
@@ -55,7 +55,7 @@ namespace DG.Tweening
             return loop;
         }
 
-        /// <summary>One frame of a tween playing on its own: delay, OnStart, value, OnUpdate, OnComplete.</summary>
+        // One frame of a tween playing on its own: delay, OnStart, value, OnUpdate, OnComplete.
         internal void Advance(float deltaTime)
         {
             if (TargetGone)
@@ -94,13 +94,13 @@ namespace DG.Tweening
         }
     }
 
-    /// <summary>Moves one value from its start to an end value.</summary>
+    // Moves one value from its start to an end value.
     public class Tweener : Tween
     {
-        readonly Func<bool, Action<float>> startup;
-        Action<float> apply;
+        private readonly Func<bool, Action<float>> startup;
+        private Action<float> apply;
 
-        /// <param name="startup">Reads the start value (relative or not) and returns the setter for a progress of 0..1.</param>
+        // startup reads the start value (relative or not) and returns the setter for a progress of 0..1.
         internal Tweener(float duration, UnityEngine.Object target, Func<bool, Action<float>> startup)
         {
             this.duration = duration;
@@ -126,10 +126,10 @@ namespace DG.Tweening
         }
     }
 
-    /// <summary>Plays tweens and callbacks placed on its own timeline.</summary>
+    // Plays tweens and callbacks placed on its own timeline.
     public sealed class Sequence : Tween
     {
-        sealed class Item
+        private sealed class Item
         {
             public float pos, end;
             public Tween tween;
@@ -137,9 +137,9 @@ namespace DG.Tweening
             public bool done;
         }
 
-        readonly List<Item> items = new List<Item>();
-        float lastInsert, local;
-        int loop;
+        private readonly List<Item> items = new List<Item>();
+        private float lastInsert, local;
+        private int loop;
 
         internal Sequence()
         {
@@ -150,13 +150,13 @@ namespace DG.Tweening
             return Insert(duration, t);
         }
 
-        /// <summary>Starts with the tween appended, joined or inserted last (its delay included).</summary>
+        // Starts with the tween appended, joined or inserted last (its delay included).
         public Sequence Join(Tween t)
         {
             return Insert(lastInsert, t);
         }
 
-        /// <summary>The tween leaves independent play; its delay and loops take room on the timeline.</summary>
+        // The tween leaves independent play; its delay and loops take room on the timeline.
         public Sequence Insert(float atPosition, Tween t)
         {
             t.nested = true;
@@ -176,7 +176,7 @@ namespace DG.Tweening
             return Add(new Item { pos = atPosition, end = atPosition, callback = callback });
         }
 
-        Sequence Add(Item item)
+        private Sequence Add(Item item)
         {
             items.Add(item);
             duration = Math.Max(duration, item.end);
@@ -225,13 +225,13 @@ namespace DG.Tweening
             }
         }
 
-        bool Backward(int n)
+        private bool Backward(int n)
         {
             return loopType == LoopType.Yoyo && n % 2 == 1;
         }
 
-        /// <summary>Start values back in reverse order, so the earliest tween on a property wins.</summary>
-        void RewindItems()
+        // Start values back in reverse order, so the earliest tween on a property wins.
+        private void RewindItems()
         {
             for (int i = items.Count - 1; i >= 0; i--)
             {
@@ -243,7 +243,7 @@ namespace DG.Tweening
             local = 0f;
         }
 
-        void ResetItems()
+        private void ResetItems()
         {
             foreach (Item item in items)
             {
@@ -251,7 +251,7 @@ namespace DG.Tweening
             }
         }
 
-        bool Usable(Tween t)
+        private bool Usable(Tween t)
         {
             if (t == null || !t.alive || !t.started)
             {
@@ -265,8 +265,8 @@ namespace DG.Tweening
             return true;
         }
 
-        /// <summary>Plays the timeline from the current time to `to`: forwards with callbacks, backwards (yoyo) without.</summary>
-        void Move(float to)
+        // Plays the timeline from the current time to `to`: forwards with callbacks, backwards (yoyo) without.
+        private void Move(float to)
         {
             float from = local;
             local = to;

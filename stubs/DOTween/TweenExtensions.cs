@@ -3,14 +3,14 @@ namespace DG.Tweening
 {
     public static class TweenSettingsExtensions
     {
-        /// <summary>Waits this long before the first start; inside a sequence the wait takes room on its timeline.</summary>
+        // Waits this long before the first start; inside a sequence the wait takes room on its timeline.
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
             t.delay = delay;
             return t;
         }
 
-        /// <summary>-1 loops for ever (a tween inside a sequence loops once then).</summary>
+        // -1 loops for ever (a tween inside a sequence loops once then).
         public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween
         {
             t.loops = loops == 0 ? 1 : loops;
@@ -50,13 +50,13 @@ namespace DG.Tweening
 
     public static class TweenExtensions
     {
-        /// <summary>Stops the tween (and a sequence's tweens) with no further callbacks.</summary>
+        // Stops the tween (and a sequence's tweens) with no further callbacks.
         public static void Kill(this Tween t)
         {
             t?.DoKill();
         }
 
-        /// <summary>False once killed or completed.</summary>
+        // False once killed or completed.
         public static bool IsActive(this Tween t)
         {
             return t != null && t.alive;

@@ -75,7 +75,7 @@ namespace DalraVo.TransportLayer
             Console.WriteLine(line);
         }
 
-        // Engine.Reset: no handlers, no ads ready, rewarded videos watched to the end, empty log.
+        // Engine.Reset: no handlers, no ads ready, empty log.
         internal static void ResetAll()
         {
             AdManager.Reset();
@@ -88,7 +88,8 @@ namespace DalraVo.TransportLayer
             public static readonly string rewardedPlacement = "rewarded-placement";
         }
 
-        // An ad is ready once requested and used up when shown; showing raises its event at once.
+        // An ad is ready once requested and used up when shown; showing raises its event at once (a rewarded video
+        // is always watched to the end).
         public static class AdManager
         {
             private static readonly HashSet<string> readyInterstitials = new HashSet<string>();
@@ -97,16 +98,12 @@ namespace DalraVo.TransportLayer
             public static event Action<string, AdResult> OnInterstitialShowEvent;
             public static event Action<string, string, AdResult> OnRewardedVideoShowEvent;
 
-            // Stand-in only: how the next rewarded videos end. REWARD means watched to the end.
-            public static AdResult RewardedResult = AdResult.REWARD;
-
             internal static void Reset()
             {
                 readyInterstitials.Clear();
                 readyRewardedVideos.Clear();
                 OnInterstitialShowEvent = null;
                 OnRewardedVideoShowEvent = null;
-                RewardedResult = AdResult.REWARD;
             }
 
             public static void CreateBanner(string adUnitId, AdPosition position, BannerType bannerType)
@@ -159,7 +156,7 @@ namespace DalraVo.TransportLayer
                     return;
                 }
                 Print("[ads] rewarded shown: " + from);
-                OnRewardedVideoShowEvent?.Invoke(adUnitId, from, RewardedResult);
+                OnRewardedVideoShowEvent?.Invoke(adUnitId, from, AdResult.REWARD);
             }
         }
 

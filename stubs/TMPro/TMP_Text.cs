@@ -6,23 +6,8 @@ namespace TMPro
 {
     public abstract class TMP_Text : MaskableGraphic
     {
-        [SerializeField]
-        protected string m_text = string.Empty;
-
-        [SerializeField]
-        protected float m_fontSize = 36f;
-
-        public string text
-        {
-            get { return m_text; }
-            set { m_text = value; }
-        }
-
-        public float fontSize
-        {
-            get { return m_fontSize; }
-            set { m_fontSize = value; }
-        }
+        public string text = string.Empty;
+        public float fontSize = 10f;
 
         // The bounds of the laid-out text in local space, centred on the pivot. There is no font here:
         // each character is taken as half the font size wide and a line as the font size tall, in units of
@@ -31,12 +16,12 @@ namespace TMPro
         {
             get
             {
-                int characters = string.IsNullOrEmpty(m_text) ? 0 : m_text.Length;
+                int characters = string.IsNullOrEmpty(text) ? 0 : text.Length;
                 if (characters == 0)
                 {
                     return new Bounds(Vector3.zero, Vector3.zero);
                 }
-                return new Bounds(Vector3.zero, new Vector3(characters * m_fontSize * 0.5f / 10f, m_fontSize / 10f, 0f));
+                return new Bounds(Vector3.zero, new Vector3(characters * fontSize * 0.5f / 10f, fontSize / 10f, 0f));
             }
         }
 

@@ -16,11 +16,6 @@ namespace UnityEngine.Events
             listeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            listeners.RemoveAll(listener => listener.Equals(call));
-        }
-
         // Runs the listeners in the order they were added; listeners added or removed meanwhile
         // take effect from the next Invoke.
         public void Invoke()
@@ -39,11 +34,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            listeners.RemoveAll(listener => listener.Equals(call));
         }
 
         public void Invoke(T0 arg0)

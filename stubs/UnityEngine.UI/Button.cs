@@ -9,13 +9,7 @@ namespace UnityEngine.UI
         {
         }
 
-        private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-        public ButtonClickedEvent onClick
-        {
-            get { return m_OnClick; }
-            set { m_OnClick = value; }
-        }
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
 
         // Stand-in only: a click. It does nothing while the button is not interactable, not enabled
         // or not active in the hierarchy; returns whether onClick ran.
@@ -25,7 +19,7 @@ namespace UnityEngine.UI
             {
                 return false;
             }
-            m_OnClick.Invoke();
+            onClick.Invoke();
             return true;
         }
     }

@@ -5,14 +5,7 @@ namespace UnityEngine.UI
 {
     public abstract class Graphic : UIBehaviour
     {
-        [SerializeField]
-        protected Color m_Color = Color.white;
-
-        public virtual Color color
-        {
-            get { return m_Color; }
-            set { m_Color = value; }
-        }
+        public Color color = Color.white;
     }
 
     public abstract class MaskableGraphic : Graphic

@@ -9,27 +9,13 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField]
-        protected string m_Text = string.Empty;
-
-        private SubmitEvent m_OnEndEdit = new SubmitEvent();
-
-        public string text
-        {
-            get { return m_Text; }
-            set { m_Text = value ?? string.Empty; }
-        }
-
-        public SubmitEvent onEndEdit
-        {
-            get { return m_OnEndEdit; }
-            set { m_OnEndEdit = value; }
-        }
+        public string text = string.Empty;
+        public SubmitEvent onEndEdit = new SubmitEvent();
 
         // Stand-in only: the player leaves the field after typing; onEndEdit gets the text.
         public void EndEdit()
         {
-            m_OnEndEdit.Invoke(m_Text);
+            onEndEdit.Invoke(text);
         }
     }
 }

@@ -5,19 +5,12 @@ namespace UnityEngine.UI
 {
     public class Selectable : UIBehaviour
     {
-        [SerializeField]
-        protected bool m_Interactable = true;
-
-        public bool interactable
-        {
-            get { return m_Interactable; }
-            set { m_Interactable = value; }
-        }
+        public bool interactable = true;
 
         // Unity's IsActive() && IsInteractable(): a hidden, disabled or non-interactable control takes no input.
         protected bool CanTakeInput()
         {
-            return m_Interactable && enabled && gameObject.activeInHierarchy;
+            return interactable && enabled && gameObject.activeInHierarchy;
         }
     }
 }

@@ -9,28 +9,21 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField]
-        protected bool m_IsOn = true;
+        private bool isOnValue = true;
 
-        private ToggleEvent m_OnValueChanged = new ToggleEvent();
-
-        public ToggleEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
+        public ToggleEvent onValueChanged = new ToggleEvent();
 
         public bool isOn
         {
-            get { return m_IsOn; }
+            get { return isOnValue; }
             set
             {
-                if (m_IsOn == value)
+                if (isOnValue == value)
                 {
                     return;
                 }
-                m_IsOn = value;
-                m_OnValueChanged.Invoke(m_IsOn);
+                isOnValue = value;
+                onValueChanged.Invoke(isOnValue);
             }
         }
     }

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public static class Application
     {
-        public static int targetFrameRate { get; set; } = -1;
+        public static int targetFrameRate = -1;
 
         // Quit ends the start's loop.
         public static bool quitRequested { get; private set; }
@@ -35,7 +35,7 @@ namespace UnityEngine
 
     public static class QualitySettings
     {
-        public static int vSyncCount { get; set; }
+        public static int vSyncCount;
     }
 
     public class TextAsset : Object
@@ -68,11 +68,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message)
-        {
-            Console.WriteLine(message);
-        }
-
         public static void LogError(object message)
         {
             Console.Error.WriteLine("[error] " + message);

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): the assets the scripts touch (Sprite, Shader, Material), the Animator
-// (there are no clips: SetTrigger and Play are only recorded) and the Android bridge that GameManager.ShowToast uses.
+// (there are no clips: SetTrigger and Play do nothing) and the Android bridge that GameManager.ShowToast uses.
 using System;
 using System.Collections.Generic;
 
@@ -42,16 +42,12 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        [NonSerialized] public readonly List<string> calls = new List<string>();
-
         public void SetTrigger(string name)
         {
-            calls.Add("SetTrigger " + name);
         }
 
         public void Play(int stateNameHash)
         {
-            calls.Add("Play " + stateNameHash);
         }
     }
 

@@ -33,12 +33,6 @@ namespace UnityEngine
             set { owner.name = value; }
         }
 
-        public string tag
-        {
-            get { return owner.tag; }
-            set { owner.tag = value; }
-        }
-
         public bool CompareTag(string value)
         {
             return owner.CompareTag(value);
@@ -47,11 +41,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return owner.GetComponent<T>();
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return owner.GetComponents<T>();
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)

@@ -11,7 +11,7 @@ namespace UnityEngine
 
     public enum TouchPhase
     {
-        Began, Moved, Stationary, Ended, Canceled
+        Began, Moved, Stationary
     }
 
     public struct Touch
@@ -108,7 +108,6 @@ namespace UnityEngine
         {
             return button == 0 && touch.HasValue;
         }
-
 
         public static Vector3 mousePosition
         {

@@ -7,7 +7,7 @@ namespace UnityEngine
         internal Vector3[] vertexArray = new Vector3[0];
         internal int[] triangleArray = new int[0];
 
-        public Bounds bounds { get; set; }
+        public Bounds bounds;
 
         public Vector3[] vertices
         {
@@ -83,14 +83,8 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        [SerializeField] private bool rendererEnabled = true;
+        public bool enabled = true;
         public Material material;
-
-        public bool enabled
-        {
-            get { return rendererEnabled; }
-            set { rendererEnabled = value; }
-        }
 
         // The mesh's bounds where the object has a mesh with vertices, else a unit cube scaled with the object.
         public Bounds bounds
@@ -119,7 +113,7 @@ namespace UnityEngine
             get
             {
                 Camera camera = Camera.main;
-                return rendererEnabled && !destroyed && gameObject.activeInHierarchy && camera != null
+                return enabled && !destroyed && gameObject.activeInHierarchy && camera != null
                     && GeometryUtility.TestPlanesAABB(GeometryUtility.CalculateFrustumPlanes(camera), bounds);
             }
         }
@@ -132,7 +126,6 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
-        public Color color = Color.white;
     }
 
     public static class GeometryUtility

@@ -70,19 +70,9 @@ namespace UnityEngine
             }
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Engine.Clone(original, null, null, null);
-        }
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             return (T)Engine.Clone(original, parent, null, null);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Engine.Clone(original, null, position, rotation);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object

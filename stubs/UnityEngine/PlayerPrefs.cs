@@ -37,7 +37,6 @@ namespace UnityEngine
             return values.ContainsKey(key);
         }
 
-
         public static int GetInt(string key, int defaultValue = 0)
         {
             return values.TryGetValue(key, out string v) && int.TryParse(v, out int i) ? i : defaultValue;
@@ -47,8 +46,6 @@ namespace UnityEngine
         {
             values[key] = value.ToString();
         }
-
-
 
         public static string GetString(string key, string defaultValue = "")
         {

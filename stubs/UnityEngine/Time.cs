@@ -5,19 +5,12 @@ namespace UnityEngine
     {
         public static double timeAsDouble { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-
-        public static float time
-        {
-            get { return (float)timeAsDouble; }
-        }
 
         // One fixed step a frame: the start runs frames of the fixed length.
         internal static void Advance(float delta)
         {
             timeAsDouble += delta;
             deltaTime = delta;
-            fixedDeltaTime = delta;
         }
 
         internal static void Reset()

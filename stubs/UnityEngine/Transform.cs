@@ -60,7 +60,6 @@ namespace UnityEngine
 
         public Vector3 localEulerAngles
         {
-            get { return localRotationValue.eulerAngles; }
             set { localRotation = Quaternion.Euler(value); }
         }
 
@@ -134,7 +133,6 @@ namespace UnityEngine
             return worldToLocalMatrix.MultiplyPoint3x4(point);
         }
 
-
         public Transform parent
         {
             get { return parentTransform; }
@@ -164,7 +162,6 @@ namespace UnityEngine
                 parentTransform.children.Insert(0, this);
             }
         }
-
 
         public void SetParent(Transform newParent)
         {

@@ -3,15 +3,9 @@ namespace UnityEngine
 {
     public struct LayerMask
     {
-        private int m_Mask;
+        private int bits;
 
-        public int value
-        {
-            get { return m_Mask; }
-            set { m_Mask = value; }
-        }
-
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
+        public static implicit operator int(LayerMask mask) => mask.bits;
+        public static implicit operator LayerMask(int bits) => new LayerMask { bits = bits };
     }
 }

@@ -10,11 +10,8 @@ namespace UnityEngine
         public const float Rad2Deg = 180f / MathF.PI;
 
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int value) => Math.Abs(value);
         public static float Min(float a, float b) => a < b ? a : b;
-        public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
-        public static int Max(int a, int b) => a > b ? a : b;
         public static float Sin(float f) => MathF.Sin(f);
         public static float Tan(float f) => MathF.Tan(f);
         public static float Cos(float f) => MathF.Cos(f);
@@ -28,8 +25,5 @@ namespace UnityEngine
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
-
-
-
     }
 }

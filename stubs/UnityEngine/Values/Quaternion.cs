@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine (UnityEngine): the Quaternion rotation value type.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
         public float x;
         public float y;
@@ -38,36 +37,6 @@ namespace UnityEngine
             AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 
         public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
-
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                // Rotation matrix entries (row, column) for the ZXY order R = Ry * Rx * Rz.
-                float m02 = 2f * (x * z + w * y), m22 = 1f - 2f * (x * x + y * y);
-                float m10 = 2f * (x * y + w * z), m11 = 1f - 2f * (x * x + z * z), m12 = 2f * (y * z - w * x);
-                float cx = MathF.Sqrt(m10 * m10 + m11 * m11);
-                float ex = MathF.Atan2(-m12, cx), ey, ez;
-                if (cx > 1e-4f)
-                {
-                    ey = MathF.Atan2(m02, m22);
-                    ez = MathF.Atan2(m10, m11);
-                }
-                else
-                {
-                    float m00 = 1f - 2f * (y * y + z * z), m20 = 2f * (x * z - w * y);
-                    ey = MathF.Atan2(-m20, m00);
-                    ez = 0f;
-                }
-                return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
-            }
-        }
-
-        private static float Wrap(float degrees)
-        {
-            degrees %= 360f;
-            return degrees < 0f ? degrees + 360f : degrees;
-        }
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
@@ -131,8 +100,6 @@ namespace UnityEngine
             return mag < 1e-30f ? identity : new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
 
-
-
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
 
         public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
@@ -165,15 +132,5 @@ namespace UnityEngine
             Vector3 t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-
-        public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-        public override bool Equals(object other) => other is Quaternion q && Equals(q);
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
     }
 }

@@ -1,7 +1,4 @@
 // Stand-in for the Unity engine (UnityEngine): the Rect value type (2D rectangle).
-using System;
-using System.Globalization;
-
 namespace UnityEngine
 {
     public struct Rect
@@ -18,8 +15,5 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
     }
 }

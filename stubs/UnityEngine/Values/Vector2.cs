@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): the Vector2 value type.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -30,7 +29,6 @@ namespace UnityEngine
             }
         }
 
-
         public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
@@ -40,10 +38,9 @@ namespace UnityEngine
         public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
 
-        public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
+        public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-10f;
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
@@ -52,8 +49,5 @@ namespace UnityEngine
         public bool Equals(Vector2 other) => x.Equals(other.x) && y.Equals(other.y);
         public override bool Equals(object other) => other is Vector2 v && Equals(v);
         public override int GetHashCode() => HashCode.Combine(x, y);
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
     }
 }

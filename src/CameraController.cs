@@ -14,11 +14,11 @@ public class CameraController : MonoBehaviour
     /// <summary>
     /// Degrees the camera looks down from the horizon.
     /// </summary>
-    public float pitch = 60f;
+    private float pitch = 60f;
     /// <summary>
     /// Seconds TweenHorizontalMovement takes to bring the view over the player.
     /// </summary>
-    public float horizontalMovementTime = 1f;
+    private float horizontalMovementTime = 1f;
 
     private Transform thisTransform;
     private Vector3 lookPoint;

@@ -7,7 +7,7 @@ public class SessionCounter : MonoBehaviour
 {
     private const string SessionCountKey = "SessionCount";
 
-    public static int SessionCount { get; private set; }
+    public static int SessionCount;
 
     private void Awake()
     {

@@ -8,14 +8,13 @@ using UnityEngine.UI;
 /// </summary>
 public class SnakeArrowIndicator : MonoBehaviour
 {
-    /// <summary>
-    /// Canvas units kept between the arrow and the screen's edge.
-    /// </summary>
-    public float edgeMargin = 60f;
-
     [HideInInspector]
     public Snake mySnake;
 
+    /// <summary>
+    /// Canvas units kept between the arrow and the screen's edge.
+    /// </summary>
+    private float edgeMargin = 60f;
     private RectTransform thisRectTransform;
     private Image arrowImage;
 

@@ -10,11 +10,6 @@ using UnityEngine;
 public class SnakeBody : MonoBehaviour
 {
     public MeshRenderer skinCubeRenderer;
-    /// <summary>
-    /// Seconds an extra part (growth past maxLevel) stays before it takes itself off again; each
-    /// later part of the same batch stays one gapOverTime longer.
-    /// </summary>
-    public float extraPartLifeTime = 1f;
 
     [HideInInspector]
     public int myOrder;
@@ -23,6 +18,11 @@ public class SnakeBody : MonoBehaviour
     [HideInInspector]
     public Transform thisTransform;
 
+    /// <summary>
+    /// Seconds an extra part (growth past maxLevel) stays before it takes itself off again; each
+    /// later part of the same batch stays one gapOverTime longer.
+    /// </summary>
+    private float extraPartLifeTime = 1f;
     private Vector3 startPos, targetPos;
     private float moveTime;
 

@@ -11,16 +11,16 @@ public class Target : MonoBehaviour
     public int eatScore;
     public MeshRenderer meshRenderer;
     public Collider[] colliderArray;
-    /// <summary>
-    /// Seconds the eaten target shrinks, in the eater's colour, before it is hidden.
-    /// </summary>
-    public float eatAnimTime = 0.3f;
 
     [HideInInspector]
     public Transform thisTransform;
     [HideInInspector]
     public bool isEaten;
 
+    /// <summary>
+    /// Seconds the eaten target shrinks, in the eater's colour, before it is hidden.
+    /// </summary>
+    private float eatAnimTime = 0.3f;
     private Material defaultMaterial;
     private Vector3 defaultScale;
     private Vector3 savedPosition;

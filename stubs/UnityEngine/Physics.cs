@@ -381,7 +381,7 @@ namespace UnityEngine
             {
                 if (ReferenceEquals(attached[k], body))
                 {
-                    bounds[k] = new Bounds(bounds[k].center + shift, maxs[k] - mins[k]);
+                    bounds[k].center += shift;
                     mins[k] += shift;
                     maxs[k] += shift;
                 }

@@ -249,9 +249,10 @@ public class Brain : MonoBehaviour
                 if (targetCount > 0 && overlappedColliders[i])
                 {
                     Target target = overlappedColliders[i].GetComponent<Target>();
-                    // Only off-screen targets whose footprint (x + z) is smaller than currentLevel
-                    // times scale are eaten here.
-                    if (!IsTargetOrSnakeVisible(target) && target.colliderArray[0].bounds.size.x + target.colliderArray[0].bounds.size.z < ownerSnake.currentLevel * ownerSnake.thisTransform.localScale.x)
+                    // Only other uneaten off-screen targets whose footprint (x + z) is smaller than
+                    // currentLevel times scale are eaten here: ResetTargeting eats the current one,
+                    // and a target with two colliders is found twice.
+                    if (target != currentTarget && !target.isEaten && !IsTargetOrSnakeVisible(target) && target.colliderArray[0].bounds.size.x + target.colliderArray[0].bounds.size.z < ownerSnake.currentLevel * ownerSnake.thisTransform.localScale.x)
                     {
                         ownerSnake.AddEatScore(target.eatScore, false, true);
                         target.Despawn(ownerSnake.snakePropertyIndex, showExtraScoringOnScene);
@@ -507,7 +508,7 @@ public class Brain : MonoBehaviour
             switch (point.type)
             {
                 case PointType.TopRight: point.position = targetBounds.center + new Vector3(targetBounds.extents.x + ownerSnake.thisTransform.localScale.x / 2f + currentMargin, 0, targetBounds.extents.z + ownerSnake.thisTransform.localScale.z / 2f + currentMargin); break;
-                case PointType.TopLeft: point.position = targetBounds.center + new Vector3(-targetBounds.extents.x - ownerSnake.thisTransform.localScale.x / 2f + currentMargin * 1.05f, 0, targetBounds.extents.z + ownerSnake.thisTransform.localScale.z / 2f + currentMargin * 1.05f); break;
+                case PointType.TopLeft: point.position = targetBounds.center + new Vector3(-targetBounds.extents.x - ownerSnake.thisTransform.localScale.x / 2f - currentMargin * 1.05f, 0, targetBounds.extents.z + ownerSnake.thisTransform.localScale.z / 2f + currentMargin * 1.05f); break;
                 case PointType.BottomRight: point.position = targetBounds.center + new Vector3(targetBounds.extents.x + ownerSnake.thisTransform.localScale.x / 2f + currentMargin * 1.15f, 0, -targetBounds.extents.z - ownerSnake.thisTransform.localScale.z / 2f - currentMargin * 1.15f); break;
                 case PointType.BottomLeft: point.position = targetBounds.center + new Vector3(-targetBounds.extents.x - ownerSnake.thisTransform.localScale.x / 2f - currentMargin * 1.1f, 0, -targetBounds.extents.z - ownerSnake.thisTransform.localScale.z / 2f - currentMargin * 1.1f); break;
             }

@@ -771,6 +771,7 @@ public class GameManager : MonoBehaviour
 
                 tempSnake.UpdateScoreText();
                 tempSnake.SetName(pNames[Random.Range(0, pNames.Count)]);
+                pNames.Remove(tempSnake.snakeName);
 
                 int skinRandomInt = Random.Range(0, snakeProperties.Length);
                 // Redraws until the skin differs from the player's. This needs at least two
@@ -843,6 +844,7 @@ public class GameManager : MonoBehaviour
                     }
 
                     tempSnake.SetName(pNames[Random.Range(0, pNames.Count)]);
+                    pNames.Remove(tempSnake.snakeName);
 
                     nextId++;
 
@@ -1647,7 +1649,8 @@ public class GameManager : MonoBehaviour
     #endregion
 
     /// <summary>
-    /// Android-only toast built through JNI, with the message shown for the short duration.
+    /// Android-only toast built through JNI, with the message shown for the short duration. It is
+    /// made and shown on the activity's UI thread, which has the message loop a toast needs.
     /// </summary>
     private void ShowToast(string toastText)
     {
@@ -1656,7 +1659,10 @@ public class GameManager : MonoBehaviour
         context = currentActivity.Call<AndroidJavaObject>("getApplicationContext");
         Toast = new AndroidJavaClass("android.widget.Toast");
         javaString = new AndroidJavaObject("java.lang.String", toastText);
-        toast = Toast.CallStatic<AndroidJavaObject>("makeText", context, javaString, Toast.GetStatic<int>("LENGTH_SHORT"));
-        toast.Call("show");
+        currentActivity.Call("runOnUiThread", new AndroidJavaRunnable(delegate
+        {
+            toast = Toast.CallStatic<AndroidJavaObject>("makeText", context, javaString, Toast.GetStatic<int>("LENGTH_SHORT"));
+            toast.Call("show");
+        }));
     }
 }

@@ -66,12 +66,12 @@ public class InGameLeaderboardItem : MonoBehaviour
             }
             else if (scoreString.Length == 7)
             {
-                scoreString = scoreString.Substring(0, 4);
+                scoreString = scoreString.Substring(0, 2);
                 scoreString = scoreString.Insert(1, ".") + "M";
             }
             else if (scoreString.Length == 8)
             {
-                scoreString = scoreString.Substring(0, 5);
+                scoreString = scoreString.Substring(0, 3);
                 scoreString = scoreString.Insert(2, ".") + "M";
             }
 
@@ -113,8 +113,8 @@ public class InGameLeaderboardItem : MonoBehaviour
             else//Other places
             {
                 // Linear map from score to height: with first 1000, last 0 and mine 500, y = 190 /
-                // 1000 * 500 + 30 = 125. Fails when the first and last scores are equal.
-                barAnchoredPos.y = (lastItemAnchoredPos.y - firstItemAnchoredPos.y) / (GameManager.Instance.listedScores[0] - GameManager.Instance.listedScores[GameManager.Instance.listedScores.Count - 1]) *//Between lastY and firstY, divided by score difference between first place and last place.
+                // 1000 * 500 + 30 = 125. Equal first and last scores divide by 1: y = firstY.
+                barAnchoredPos.y = (lastItemAnchoredPos.y - firstItemAnchoredPos.y) / Mathf.Max(1, GameManager.Instance.listedScores[0] - GameManager.Instance.listedScores[GameManager.Instance.listedScores.Count - 1]) *//Between lastY and firstY, divided by score difference between first place and last place.
                     (GameManager.Instance.listedScores[0] - mySnake.score) + firstItemAnchoredPos.y;//(firstScore - mySnakeScore) + firstItemY
 
                 scoreAnchoredPos.y = barAnchoredPos.y / 2f;
@@ -154,8 +154,8 @@ public class InGameLeaderboardItem : MonoBehaviour
             thisTransform.SetParent(UIManager.Instance.gamePanel.leaderboardPositionArray[placementId]);
             thisTransform.SetAsFirstSibling();
             // Font shrinks linearly from 66 on first to 46 on last; with 5 snakes, third place
-            // gets 66 - 20 / 4 * 2 = 56. A single listed snake divides by zero.
-            scoreText.fontSize = maxFontSize - ((float)(maxFontSize - minFontSize) / (float)(GameManager.Instance.listedIds.Count - 1) * realPlacementId);
+            // gets 66 - 20 / 4 * 2 = 56. A single listed snake divides by 1 and gets 66.
+            scoreText.fontSize = maxFontSize - ((float)(maxFontSize - minFontSize) / Mathf.Max(1, GameManager.Instance.listedIds.Count - 1) * realPlacementId);
             scoreShadowText.fontSize = scoreText.fontSize;
 
             // Kill the running slide so two tweens do not fight over the offsets.

@@ -103,9 +103,9 @@ public class LevelCompletedLeaderboardItem : MonoBehaviour
         else//Other places
         {
             // Height grows from 0 for first place up to 330: with first 1000, last 0 and score
-            // 250, y = 330 / 1000 * 750 = 247.5.
+            // 250, y = 330 / 1000 * 750 = 247.5. Equal first and last scores divide by 1: y = 0.
             barAnchoredPos.y = lastItemAnchoredPos.y / //Between 0f and lastY
-                (GameManager.Instance.listedScores[0] - GameManager.Instance.listedScores[GameManager.Instance.listedScores.Count - 1]) *//Divided by score difference between first place and last place.
+                Mathf.Max(1, GameManager.Instance.listedScores[0] - GameManager.Instance.listedScores[GameManager.Instance.listedScores.Count - 1]) *//Divided by score difference between first place and last place.
                 (GameManager.Instance.listedScores[0] - snakeScore);//(firstScore - snakeScore)
             playerIndicatorRectTransform.anchoredPosition = new Vector2(0f, barAnchoredPos.y);
         }
@@ -114,9 +114,9 @@ public class LevelCompletedLeaderboardItem : MonoBehaviour
         scoreAnchoredPos.y = barAnchoredPos.y / 2f;
 
         // Linear sizes, score from 66 down to 46 and name from 40 down to 26, by the real
-        // placement.
-        scoreText.fontSize = maxScoreFontSize - (((float)maxScoreFontSize - (float)minScoreFontSize) / (float)(GameManager.Instance.listedIds.Count - 1) * (float)realPlacementId);
-        nameText.fontSize = maxNameFontSize - (((float)maxNameFontSize - (float)minNameFontSize) / (float)(GameManager.Instance.listedIds.Count - 1) * (float)realPlacementId);
+        // placement; a single listed snake divides by 1 and gets the largest.
+        scoreText.fontSize = maxScoreFontSize - (((float)maxScoreFontSize - (float)minScoreFontSize) / Mathf.Max(1, GameManager.Instance.listedIds.Count - 1) * (float)realPlacementId);
+        nameText.fontSize = maxNameFontSize - (((float)maxNameFontSize - (float)minNameFontSize) / Mathf.Max(1, GameManager.Instance.listedIds.Count - 1) * (float)realPlacementId);
         nameShadowText.fontSize = nameText.fontSize;
 
         // The counted value is shown through OnUpdate, so the score text counts up as the bar

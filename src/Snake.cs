@@ -373,7 +373,9 @@ public class Snake : MonoBehaviour
     {
         snakePropertyIndex = materialIndex;
         // Each snake gets its own material copy so its fade alpha and speed don't change other
-        // snakes sharing the asset. For example, meshFadeOutTime 0.5 gives _FadeSpeed 2.
+        // snakes sharing the asset; the copy of an earlier call is destroyed. For example,
+        // meshFadeOutTime 0.5 gives _FadeSpeed 2.
+        if (meshColliderMaterial != null) Destroy(meshColliderMaterial);
         meshColliderMaterial = new Material(GameManager.Instance.snakeProperties[materialIndex].meshColliderMaterial);
         meshColliderMaterial.SetFloat("_FadeSpeed", 1 / GameManager.Instance.gameConfig.meshFadeOutTime);
         meshColliderRenderer.material = meshColliderMaterial;
@@ -575,13 +577,12 @@ public class Snake : MonoBehaviour
         Die(false, dieReason);
     }
     /// <summary>
-    /// Puts the name back into the shared pool and releases all body parts. It then either starts a
-    /// respawn countdown or parks/despawns the snake according to dieReason.
+    /// Releases all body parts. It then either starts a respawn countdown or parks/despawns the
+    /// snake according to dieReason; an AI that leaves the game puts its name back into the pool.
     /// </summary>
     public void Die(bool canRespawn, DieReason dieReason)
     {
         isDead = true;
-        GameManager.Instance.pNames.Add(snakeName);
 
         // Stops any earlier countdown so two respawns never run at once.
         if (respawnCoroutine != null)
@@ -622,6 +623,7 @@ public class Snake : MonoBehaviour
 
                 if (pController == null)
                 {
+                    GameManager.Instance.pNames.Add(snakeName);
                     PoolManager.Instance.Despawn(GameManager.SnakePoolName, parentTransform.gameObject);
                     tempSnakeArrowIndicator = GameManager.Instance.snakeArrowIndicatorList.Find(x => x.mySnake.id == id);
 
@@ -711,7 +713,7 @@ public class Snake : MonoBehaviour
 
     /// <summary>
     /// Shortens the score by truncating, not rounding. 1234 shows "1.2k", 12345 "12k", 123456
-    /// "123k", 1234567 "1.234M" and 12345678 "12.345M". Below 1000, or at 9+ digits, the number
+    /// "123k", 1234567 "1.2M" and 12345678 "12.3M". Below 1000, or at 9+ digits, the number
     /// shows in full.
     /// </summary>
     public void UpdateScoreText()
@@ -733,12 +735,12 @@ public class Snake : MonoBehaviour
         }
         else if (scoreString.Length == 7)
         {
-            scoreString = scoreString.Substring(0, 4);
+            scoreString = scoreString.Substring(0, 2);
             scoreString = scoreString.Insert(1, ".") + "M";
         }
         else if (scoreString.Length == 8)
         {
-            scoreString = scoreString.Substring(0, 5);
+            scoreString = scoreString.Substring(0, 3);
             scoreString = scoreString.Insert(2, ".") + "M";
         }
 

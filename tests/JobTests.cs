@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using DalraVo.TransportLayer;
 using UnityEngine;
 using Xunit;
@@ -153,6 +154,23 @@ public class JobTests : IDisposable
         Play play = Play.Menu();
         play.StartRound();
         Snake[] ais = play.Game.snakeList.Where(s => s != play.Player).ToArray();
+
+        // A target dropped off screen is credited once, though the multiple targeting round it finds it too.
+        Brain brain = ais[0].enemyBrain;
+        play.Game.gameConfig.multipleTargetingStartTime = 0;
+        brain.failLevelId = Scene.LevelCount;
+        brain.multipleTargetingChance = 1;
+        Target[] targets = play.Game.GetCurrentLevel().targetArray;
+        Target target = targets.Where(t => !t.isEaten && t.eatScore == 100).OrderBy(t => Vector3.Distance(t.transform.position, play.Player.transform.position)).Last();
+        ais[0].transform.position = new Vector3(target.transform.position.x, ais[0].transform.position.y, target.transform.position.z);
+        Assert.False(brain.IsTargetOrSnakeVisible(target));
+        bool[] eaten = targets.Select(t => t.isEaten).ToArray();
+        int score = ais[0].score;
+        typeof(Brain).GetField("currentTarget", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(brain, target);
+        typeof(Brain).GetMethod("ResetTargeting", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(brain, new object[] { true });
+        Assert.True(target.isEaten && targets.Count(t => t.isEaten) - eaten.Count(e => e) > 1);
+        Assert.Equal(targets.Where((t, i) => t.isEaten && !eaten[i]).Sum(t => brain.CalculateNewEatScore(Mathf.RoundToInt(t.eatScore * play.Game.GetCurrentLevel().scoreFactor))), ais[0].score - score);
+
         Vector3[] start = ais.Select(s => s.transform.position).ToArray();
         float[] farthest = new float[ais.Length];
         bool targeting = false;
@@ -176,9 +194,14 @@ public class JobTests : IDisposable
     {
         Play play = Play.Menu();
         play.StartRound();
+        GameManager game = play.Game;
+        // Equal scores put the middle bars at the top, not at NaN.
+        game.snakeList.ForEach(s => s.score = 500);
+        play.session.Wait(0.05f);
+        Assert.All(game.leaderboardItemList, i => Assert.False(float.IsNaN(i.barRectTransform.anchoredPosition.y)));
+
         play.Rank(1);
         play.session.Wait(6f);
-        GameManager game = play.Game;
         Snake Listed(int i) => game.snakeList.Find(s => s.id == game.listedIds[i]);
         Assert.Equal(play.Player.id, game.listedIds[0]);
         Assert.True(Listed(0).goldCrown.activeSelf && Listed(1).silverCrown.activeSelf && Listed(2).bronzeCrown.activeSelf);

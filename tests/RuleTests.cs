@@ -125,7 +125,7 @@ public class RuleTests : IDisposable
     {
         Play play = Round();
         InGameLeaderboardItem item = play.Game.leaderboardItemList.First(i => i.mySnake == play.Player);
-        foreach ((int score, string text) in new[] { (999, "999"), (1234, "1.2k"), (12345, "12k"), (123456, "123k"), (1234567, "1.234M"), (12345678, "12.345M"), (123456789, "123456789") })
+        foreach ((int score, string text) in new[] { (999, "999"), (1234, "1.2k"), (12345, "12k"), (123456, "123k"), (1234567, "1.2M"), (12345678, "12.3M"), (123456789, "123456789") })
         {
             play.Player.score = score;
             play.Player.UpdateScoreText();

@@ -51,7 +51,10 @@ namespace UnityEngine
         }
     }
 
-    // The Java objects are plain records of what was asked; a toast prints its text when shown.
+    public delegate void AndroidJavaRunnable();
+
+    // The Java objects are plain records of what was asked; a toast prints its text when shown, and
+    // what is run on the UI thread runs at once.
     public class AndroidJavaObject
     {
         private readonly string className;
@@ -80,6 +83,10 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args)
         {
+            if (methodName == "runOnUiThread" && args[0] is AndroidJavaRunnable run)
+            {
+                run();
+            }
             if (className == "makeText" && methodName == "show" && this.args.Length > 1 && this.args[1] is AndroidJavaObject text)
             {
                 Console.WriteLine("[toast] " + text.args[0]);

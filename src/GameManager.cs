@@ -770,8 +770,7 @@ public class GameManager : MonoBehaviour
                 }
 
                 tempSnake.UpdateScoreText();
-                tempSnake.SetName(pNames[Random.Range(0, pNames.Count)]);
-                pNames.Remove(tempSnake.snakeName);
+                tempSnake.SetRandomName();
 
                 int skinRandomInt = Random.Range(0, snakeProperties.Length);
                 // Redraws until the skin differs from the player's. This needs at least two
@@ -843,8 +842,7 @@ public class GameManager : MonoBehaviour
                         tempSnake.enemyBrain.multipleTargetingChance = UnityEngine.Random.Range(.7f, 1f);
                     }
 
-                    tempSnake.SetName(pNames[Random.Range(0, pNames.Count)]);
-                    pNames.Remove(tempSnake.snakeName);
+                    tempSnake.SetRandomName();
 
                     nextId++;
 

@@ -750,7 +750,7 @@ public class Snake : MonoBehaviour
     /// <summary>
     /// Names are taken out of the shared pool so two live snakes don't share one. Die returns them.
     /// </summary>
-    private void SetRandomName()
+    public void SetRandomName()
     {
         SetName(GameManager.Instance.pNames[Random.Range(0, GameManager.Instance.pNames.Count)]);
         GameManager.Instance.pNames.Remove(snakeName);

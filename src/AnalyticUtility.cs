@@ -12,7 +12,7 @@ public class AnalyticUtility
 
     public static void SendEvent( string eventName, int value )
     {
-        TransportLayer.AnalyticManager.SendEvent( eventName, (float)value );
+        TransportLayer.AnalyticManager.SendEvent( eventName, value );
     }
 
     public static void SendEvent( string eventName, params AnalyticPlatform[] platforms )
@@ -46,7 +46,7 @@ public class AnalyticUtility
         properties["StatusType"] = statusType;
         properties["Stats"]      = stats;
 
-        TransportLayer.AnalyticManager.SendEvent(EventLabel.GDPlayerLabel, properties, (float)value);
+        TransportLayer.AnalyticManager.SendEvent(EventLabel.GDPlayerLabel, properties, value);
     }
 
     public static void LogUI_ButtonEvent(string screenType, string buttonName)

@@ -765,7 +765,7 @@ public class GameManager : MonoBehaviour
 
                     if (randomScoreDiffEnabled)
                     {
-                        tempSnake.score = (int)player.score + Random.Range(-5000, 5000);
+                        tempSnake.score = player.score + Random.Range(-5000, 5000);
                     }
                 }
 
@@ -1212,8 +1212,8 @@ public class GameManager : MonoBehaviour
     {
         AnalyticUtility.SendEvent("GD_Player_Dead_Level", currentLevelCount);
         AnalyticUtility.LogGD_PlayerEvent("Dead", "Level", currentLevelCount);
-        AnalyticUtility.SendEvent("GD_Player_Dead_Score", (int)player.score);
-        AnalyticUtility.LogGD_PlayerEvent("Dead", "Score", (int)player.score);
+        AnalyticUtility.SendEvent("GD_Player_Dead_Score", player.score);
+        AnalyticUtility.LogGD_PlayerEvent("Dead", "Score", player.score);
     }
 
     #endregion
@@ -1558,7 +1558,7 @@ public class GameManager : MonoBehaviour
                 {
                     if (listedIds[j] == player.id)
                     {
-                        max = (int)player.score;
+                        max = player.score;
                         maxIndex = j;
                     }
                 }

@@ -115,8 +115,8 @@ public class LevelCompletedLeaderboardItem : MonoBehaviour
 
         // Linear sizes, score from 66 down to 46 and name from 40 down to 26, by the real
         // placement; a single listed snake divides by 1 and gets the largest.
-        scoreText.fontSize = maxScoreFontSize - (((float)maxScoreFontSize - (float)minScoreFontSize) / Mathf.Max(1, GameManager.Instance.listedIds.Count - 1) * (float)realPlacementId);
-        nameText.fontSize = maxNameFontSize - (((float)maxNameFontSize - (float)minNameFontSize) / Mathf.Max(1, GameManager.Instance.listedIds.Count - 1) * (float)realPlacementId);
+        scoreText.fontSize = maxScoreFontSize - (((float)maxScoreFontSize - minScoreFontSize) / Mathf.Max(1, GameManager.Instance.listedIds.Count - 1) * realPlacementId);
+        nameText.fontSize = maxNameFontSize - (((float)maxNameFontSize - minNameFontSize) / Mathf.Max(1, GameManager.Instance.listedIds.Count - 1) * realPlacementId);
         nameShadowText.fontSize = nameText.fontSize;
 
         // The counted value is shown through OnUpdate, so the score text counts up as the bar

@@ -1284,8 +1284,8 @@ public class Snake : MonoBehaviour
             tempScoreList.RemoveRange(scoreListLimit, tempScoreList.Count - scoreListLimit);
         }
 
-        gainScoreSpawnTime = 0.2f - (0.125f) * ((float)tempScoreList.Count/(float)scoreListLimit);
-        fontSizeRatio = (float) (maxFontSize - minFontSize) / (maxGainScoreForScale - minGainScoreForScale);
+        gainScoreSpawnTime = 0.2f - (0.125f) * ((float)tempScoreList.Count/scoreListLimit);
+        fontSizeRatio = (maxFontSize - minFontSize) / (maxGainScoreForScale - minGainScoreForScale);
 
         WaitForSeconds wfs = new WaitForSeconds(gainScoreSpawnTime);
         
@@ -1327,7 +1327,7 @@ public class Snake : MonoBehaviour
             // Larger text rises higher, from 250 at font 70 to 600 at font 200. The text fades in
             // over 0.5 s, then out over 1 s after a 1 s delay, and is then returned to the pool.
             DOTween.Sequence().Append(tempGainScoreRectTransform.DOAnchorPosY(
-                        250 + ((float) 350 / (maxFontSize - minFontSize)) * (tempFontSize - minFontSize), 1f)).Join(tempGainScoreText.DOFade(1, 0.5f))
+                        250 + (350f / (maxFontSize - minFontSize)) * (tempFontSize - minFontSize), 1f)).Join(tempGainScoreText.DOFade(1, 0.5f))
                 .Join(tempGainScoreText.DOFade(0, 1).SetDelay(1)).OnComplete(() =>
                 {
                     PoolManager.Instance.Despawn(GameManager.GainScoreTextPoolName,

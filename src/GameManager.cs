@@ -1428,22 +1428,22 @@ public class GameManager : MonoBehaviour
 
         if (adResult == AdResult.REWARD)
         {
-            if (from == "revive")
+            if (from == AdUtility.Revive)
             {
                 Revive();
             }
-            else if (from == "claimBadge")
+            else if (from == AdUtility.ClaimBadge)
             {
                 EarnBadge();
             }
         }
         else
         {
-            if (from == "revive")
+            if (from == AdUtility.Revive)
             {
                 CloseRevive(false);
             }
-            else if (from == "claimBadge")
+            else if (from == AdUtility.ClaimBadge)
             {
                 NextLevel();
             }

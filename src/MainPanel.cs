@@ -115,7 +115,7 @@ public class MainPanel : Panel
         // colour, snake 2 parked right, and snake 1 marked as the one in view.
         chooseColorObjects.SetActive(true);
         chooseColorSnake1.transform.localPosition = Vector3.zero;
-        chooseColorSnake2.transform.localPosition = new Vector3(10f, 0f, 0f);
+        chooseColorSnake2.transform.localPosition = nextPosition;
         chooseColorSnake1.SetMaterials(chooseColorMaterialIndex);
         chooseColorSnakeIndex = 1;
 

@@ -170,7 +170,7 @@ public class TimeOutPanel: Panel
 			AnalyticUtility.LogUI_ButtonEvent("LevelCompleted", "ClaimBadge");
 
 			UIManager.Instance.ShowPanel(Panel.Type.Empty);
-			TransportLayer.AdManager.ShowRewardedVideo(TransportLayer.MoPubAdManagerConfig.RewardedAdUnits[0].id, "claimBadge");
+			TransportLayer.AdManager.ShowRewardedVideo(TransportLayer.MoPubAdManagerConfig.RewardedAdUnits[0].id, AdUtility.ClaimBadge);
 		});
 		skipLevelButton.onClick.AddListener(() =>
 		{
@@ -181,7 +181,7 @@ public class TimeOutPanel: Panel
 			AnalyticUtility.LogUI_ButtonEvent("LevelCompleted", "SkipLevel");
 
 			UIManager.Instance.ShowPanel(Panel.Type.Empty);
-			TransportLayer.AdManager.ShowRewardedVideo(TransportLayer.MoPubAdManagerConfig.RewardedAdUnits[0].id, "revive");
+			TransportLayer.AdManager.ShowRewardedVideo(TransportLayer.MoPubAdManagerConfig.RewardedAdUnits[0].id, AdUtility.Revive);
 		});
 		menuButton.onClick.AddListener(() =>
 		{

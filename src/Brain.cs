@@ -194,10 +194,10 @@ public class Brain : MonoBehaviour
                     }
                     else
                     {
-                        float RadomScore = GameManager.Instance.gameConfig.AIRandomScoreMinFactor;
+                        float randomScoreMinFactor = GameManager.Instance.gameConfig.AIRandomScoreMinFactor;
                         // Levels 5 through 10 inclusive use double the minimum random factor.
-                        if (5 <= GameManager.Instance.currentLevelCount && GameManager.Instance.currentLevelCount <= 10) RadomScore *= 2;
-                        ownerSnake.AddEatScore(Random.Range(GameManager.Instance.GetCurrentLevel().targetEatScoreMean * RadomScore,
+                        if (5 <= GameManager.Instance.currentLevelCount && GameManager.Instance.currentLevelCount <= 10) randomScoreMinFactor *= 2;
+                        ownerSnake.AddEatScore(Random.Range(GameManager.Instance.GetCurrentLevel().targetEatScoreMean * randomScoreMinFactor,
                                                             GameManager.Instance.GetCurrentLevel().targetEatScoreMean * GameManager.Instance.gameConfig.AIRandomScoreMaxFactor), false, true);
                     }
 

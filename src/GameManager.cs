@@ -256,7 +256,7 @@ public class GameManager : MonoBehaviour
 
     int max;
     int maxIndex;
-    int tempSnakeLevel;
+    int tempScore;
     int tempId;
     string tempName;
 
@@ -794,9 +794,9 @@ public class GameManager : MonoBehaviour
                     int difficultyFactorLevel = Mathf.Clamp(currentLevelCount - gameConfig.versusAIIncreaseStartLevel, 0, gameConfig.totalVersusLevelToReachMaxAI);
 
                     float lowLimit = gameConfig.versusAILowLimitMin + (((gameConfig.versusAILowLimitMax - gameConfig.versusAILowLimitMin) / gameConfig.totalVersusLevelToReachMaxAI) * difficultyFactorLevel);
-                    float highLImit = gameConfig.versusAIHighLimitMin + (((gameConfig.versusAIHighLimitMax - gameConfig.versusAIHighLimitMin) / gameConfig.totalVersusLevelToReachMaxAI) * difficultyFactorLevel);
+                    float highLimit = gameConfig.versusAIHighLimitMin + (((gameConfig.versusAIHighLimitMax - gameConfig.versusAIHighLimitMin) / gameConfig.totalVersusLevelToReachMaxAI) * difficultyFactorLevel);
 
-                    tempSnake.enemyBrain.betterAIScoreFactor = UnityEngine.Random.Range(lowLimit, highLImit);
+                    tempSnake.enemyBrain.betterAIScoreFactor = UnityEngine.Random.Range(lowLimit, highLimit);
                 }
                 else
                 {
@@ -1566,9 +1566,9 @@ public class GameManager : MonoBehaviour
 
             // The same three-way swap is applied to scores, ids and names so that index i keeps
             // referring to one snake in all three lists.
-            tempSnakeLevel = listedScores[i];
+            tempScore = listedScores[i];
             listedScores[i] = listedScores[maxIndex];
-            listedScores[maxIndex] = tempSnakeLevel;
+            listedScores[maxIndex] = tempScore;
 
             tempId = listedIds[i];
             listedIds[i] = listedIds[maxIndex];

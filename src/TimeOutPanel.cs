@@ -648,7 +648,7 @@ public class TimeOutPanel: Panel
         });
 	}
 
-	public void SetActiveAllLeaderboardPositioItems(bool isActive)
+	public void SetActiveAllLeaderboardPositionItems(bool isActive)
 	{
 		for (int i = 0; i < leaderboardPositionArray.Length; i++)
 		{
@@ -662,7 +662,7 @@ public class TimeOutPanel: Panel
 	/// </summary>
 	public void DisableEmptyLeaderboardPosition(int aliveSnakeCount)
 	{
-		SetActiveAllLeaderboardPositioItems(false);
+		SetActiveAllLeaderboardPositionItems(false);
 		float sizeDeltaX = inGameLeaderboardItemMinSizeX;
 		tempAnchoredPos = skullIconRectTransform.anchoredPosition;
 		tempAnchoredPos.y = skullIconMaxAnchoredPosY;

@@ -27,14 +27,11 @@ public class AdUtility
 
     private static string GetMediation( string unitId )
     {
-        string mediation = string.Empty;
-
         foreach( MoPubAdManagerConfig.AdInfo adInfo in TransportLayer.MoPubAdManagerConfig.InterstitialAdUnits )
         {
             if( adInfo.id.Equals( unitId ) )
             {
-                mediation = "mopub";
-                return mediation;
+                return "mopub";
             }
         }
 
@@ -42,23 +39,20 @@ public class AdUtility
         {
             if( adInfo.id.Equals( unitId ) )
             {
-                mediation = "mopub";
-                return mediation;
+                return "mopub";
             }
         }
 
         if( TransportLayer.UnityAdsManagerConfig.interstitialPlacement.Equals( unitId ) )
         {
-            mediation = "unity_direct";
-            return mediation;
+            return "unity_direct";
         }
 
         if( TransportLayer.UnityAdsManagerConfig.rewardedPlacement.Equals( unitId ) )
         {
-            mediation = "unity_direct";
-            return mediation;
+            return "unity_direct";
         }
 
-        return mediation;
+        return string.Empty;
     }
 }

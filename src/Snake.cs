@@ -7,8 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 
-using RectTransform = UnityEngine.RectTransform;
-
 /// <summary>
 /// Drives one creature, player or AI. It keeps the body part list, detects closed loops, builds the
 /// capture mesh, and converts captures into score, growth and speed boosts.

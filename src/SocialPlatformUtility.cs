@@ -11,14 +11,12 @@ public class SocialPlatformUtility : MonoBehaviour
     {
         get
         {
-            var socialPlatformDictionary = new Dictionary<string, long>
+            return new Dictionary<string, long>
             {
                 { MaxLevelLeaderboardID, SaveManager.Instance.state.bestLevel },
                 { ScoreLeaderboardID, SaveManager.Instance.state.bestScore},
                 { TotalWinsLeaderboardID, SaveManager.Instance.state.totalWinsCount }
             };
-
-            return socialPlatformDictionary;
         }
     }
     

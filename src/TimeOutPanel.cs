@@ -324,7 +324,7 @@ public class TimeOutPanel: Panel
 		}
 		else
 		{
-			completedText.text = string.Format("COMPLETED!");
+			completedText.text = "COMPLETED!";
 			particleCameraObject.SetActive(false);
 			particleImageObject.SetActive(false);
 		}

@@ -156,12 +156,12 @@ public class LevelCompletedLeaderboardItem : MonoBehaviour
         }
         else if (scoreString.Length == 7)
         {
-            scoreString = scoreString.Substring(0, 4);
+            scoreString = scoreString.Substring(0, 2);
             scoreString = scoreString.Insert(1, ".") + "M";
         }
         else if (scoreString.Length == 8)
         {
-            scoreString = scoreString.Substring(0, 5);
+            scoreString = scoreString.Substring(0, 3);
             scoreString = scoreString.Insert(2, ".") + "M";
         }
 
